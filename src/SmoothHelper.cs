@@ -1,6 +1,4 @@
 using MelviRix.Power.Base;
-using MelviRix.Power.Nominal;
-using MelviRix.Power.PQ;
 using System;
 
 namespace MelviRix.Power.Math

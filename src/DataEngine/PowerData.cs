@@ -61,7 +61,7 @@ namespace MelviRix.Power.Math
             tagList.Add(TagInfoHelper.MakeTagInfo(ref tagIndex, String.Format("E{0}:CfU", elementNo), String.Format("E{0}:CfU", elementNo), String.Empty, (byte)6, -5.0, +5.0, false));
             tagList.Add(TagInfoHelper.MakeTagInfo(ref tagIndex, String.Format("E{0}:CfI", elementNo), String.Format("E{0}:CfI", elementNo), String.Empty, (byte)6, -5.0, +5.0, false));
             tagList.Add(TagInfoHelper.MakeTagInfo(ref tagIndex, String.Format("E{0}:Time", elementNo), String.Format("E{0}:Time", elementNo), UnitText.Second, (byte)6, 0.0, CommonParams.MaxIntegralSecond, false));
-            double maxintval = CommonFunc.GetMaxValue(8);
+            double maxintval = MelviRix.Power.Base.CommonFunc.GetMaxValue(8);
             tagList.Add(TagInfoHelper.MakeTagInfo(ref tagIndex, String.Format("E{0}:WP", elementNo), String.Format("E{0}:WP", elementNo), UnitText.WattHr, (byte)8, -maxintval, +maxintval, false));
             tagList.Add(TagInfoHelper.MakeTagInfo(ref tagIndex, String.Format("E{0}:WP+", elementNo), String.Format("E{0}:WP+", elementNo), UnitText.WattHr, (byte)8, +0, +maxintval, false));
             tagList.Add(TagInfoHelper.MakeTagInfo(ref tagIndex, String.Format("E{0}:WP-", elementNo), String.Format("E{0}:WP-", elementNo), UnitText.WattHr, (byte)8, -maxintval, +0, false));

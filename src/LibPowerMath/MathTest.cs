@@ -265,6 +265,4 @@ namespace MelviRix.Power.Math
             return pos;
         }
     }
-
-    public delegate void IntegralStatusEventHandler(IntegrateStatus status);
 }

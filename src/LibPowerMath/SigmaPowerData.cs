@@ -37,7 +37,7 @@ namespace MelviRix.Power.Math
             tagInfoList.Add(TagInfoHelper.MakeTagInfo(ref tagIndex, String.Format("{0}:Uac", sigmaElementNo), String.Format("{0}:Uac", sigmaElementName), "V", 6, -sigma.URange, sigma.URange));
             tagInfoList.Add(TagInfoHelper.MakeTagInfo(ref tagIndex, String.Format("{0}:Iac", sigmaElementNo), String.Format("{0}:Iac", sigmaElementName), "A", 6, -sigma.IRange, sigma.IRange));
 
-            double max = CommonFunc.GetMaxValue(8);
+            double max = MelviRix.Power.Base.CommonFunc.GetMaxValue(8);
             tagInfoList.Add(TagInfoHelper.MakeTagInfo(ref tagIndex, String.Format("{0}:WP", sigmaElementNo), String.Format("{0}:WP", sigmaElementName), "Wh", 8, -max, max));
             tagInfoList.Add(TagInfoHelper.MakeTagInfo(ref tagIndex, String.Format("{0}:WP+", sigmaElementNo), String.Format("{0}:WP+", sigmaElementName), "Wh", 8, 0, max));
             tagInfoList.Add(TagInfoHelper.MakeTagInfo(ref tagIndex, String.Format("{0}:WP-", sigmaElementNo), String.Format("{0}:WP-", sigmaElementName), "Wh", 8, -max, 0));

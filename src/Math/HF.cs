@@ -49,7 +49,7 @@ namespace MelviRix.Power.Math
             this.monitorSet = mointorSet;
 
             this.isInitFreqAndVols = false;
-            int returnCode = PQAnalyzerProxy.harmonic_Init(CommonFunc.GetUnixTime(CommonParams.IPQCreatedDate));
+            int returnCode = PQAnalyzerProxy.harmonic_Init(MelviRix.Power.Base.CommonFunc.GetUnixTime(CommonParams.IPQCreatedDate));
 
             //Flick
             this.flickVols = new List<double>();

@@ -47,5 +47,25 @@ namespace MelviRix.Power.Math
 				}
 			}
 		}
+
+		/// <summary>
+		/// 5 阶 Butterworth 低通 (截止频率 cutoff) 在 freq 处的相位滞后, 以采样点数表示。无滤波 (cutoff 0) 时为 0。
+		/// </summary>
+		public static int PhiBack5(int sampleRate, double freq, double cutoff)
+		{
+			if (cutoff <= 0 || freq <= 0)
+			{
+				return 0;
+			}
+
+			double lag = 0;
+			for (int k = 1; k <= 5; k++)
+			{
+				double pole = System.Math.PI * (2 * k + 4) / 10.0;
+				lag += System.Math.Atan2(freq / cutoff - System.Math.Sin(pole), -System.Math.Cos(pole));
+			}
+
+			return (int)System.Math.Round(lag / (2 * System.Math.PI) * sampleRate / freq);
+		}
 	}
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using MelviRix.Osci;
-using MelviRix.Data.Columba;
 using MelviRix.Data.Core;
 using MelviRix.Power.Base;
 
