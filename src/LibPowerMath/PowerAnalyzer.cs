@@ -1860,16 +1860,13 @@ namespace MelviRix.Power.Math
             {
                 if (!param.IsIECMode && monitorSet.AvgType != 0 && harmSetting[eleIndex + k].IsCalcHarm)
                 {
-                    for (int h = 0; h < functionList.ListHarmonicGroup[eleIndex + k].HMaxOrder; h++)
+                    if (monitorSet.AvgType == 1)
                     {
-                        if (monitorSet.AvgType == 1)
-                        {
-                            avgData.HarmItems[eleIndex + k].CalcExpAvg(data.Harmonics[eleIndex + k]);
-                        }
-                        else if (monitorSet.AvgType == 2)
-                        {
-                            avgData.HarmItems[eleIndex + k].CalcLinAvg(data.Harmonics[eleIndex + k]);
-                        }
+                        avgData.HarmItems[eleIndex + k].CalcExpAvg(data.Harmonics[eleIndex + k]);
+                    }
+                    else if (monitorSet.AvgType == 2)
+                    {
+                        avgData.HarmItems[eleIndex + k].CalcLinAvg(data.Harmonics[eleIndex + k]);
                     }
                 }
             }
@@ -2105,6 +2102,13 @@ namespace MelviRix.Power.Math
             
             PQAnalyzerProxy.harmonic_cal(chNo + 1, 1.0 / filterData.Interval, hFreq * 1.4, rateAv, (uint)rateAv.Length, harmMode, (CYCLE_MODE)param.CycleMode, false, pAvTest, pHarmR, pHarmI, pWavPh, param.HarmonicDevLimit, (uint)System.Math.Round(1.0 / filterData.Interval * devRate), param.HarmonicCalcWidth);
 
+            double[] harmonicData = new double[hMaxOrder];
+            for (int i = 0; i < hMaxOrder; i++)
+            {
+                harmonicData[i] = System.Math.Sqrt(pHarmR[i] * pHarmR[i] + pHarmI[i] * pHarmI[i]);
+                harmPhaseData[i] = System.Math.Atan2(pHarmI[i], pHarmR[i]) * 180 / System.Math.PI;
+            }
+
             #region 间谐波分组
 
             double[] tHGap = new double[hMaxOrder];
@@ -2163,14 +2167,14 @@ namespace MelviRix.Power.Math
                 thdsg = calcThd(harmSubGroup, 1, hMaxOrder, thdTemp, thdFlag);
 
                 //***********谐波总畸变和半波畸变计算***********//
-                pwhc = calcPwhc(pHarmR, harmonicSet.IPWHCStart - 1, harmonicSet.IPWHCEnd - 1);
+                pwhc = calcPwhc(harmonicData, harmonicSet.IPWHCStart - 1, harmonicSet.IPWHCEnd - 1);
                 pwhcg = calcPwhc(harmGroup, harmonicSet.IPWHCStart - 1, harmonicSet.IPWHCEnd - 1);
                 pwhcs = calcPwhc(harmSubGroup, harmonicSet.IPWHCStart - 1, harmonicSet.IPWHCEnd - 1);
-                for (int ho = harmonicSet.IPOHCStart - 1; ho < harmonicSet.IPOHCEnd && ho < pHarmR.Length; ho++)
+                for (int ho = harmonicSet.IPOHCStart - 1; ho < harmonicSet.IPOHCEnd && ho < harmonicData.Length; ho++)
                 {
                     if (ho % 2 == 0)
                     {
-                        pohc += pHarmR[ho] * pHarmR[ho];
+                        pohc += harmonicData[ho] * harmonicData[ho];
                     }
                 }
                 pohc = System.Math.Sqrt(pohc);
@@ -2178,7 +2182,7 @@ namespace MelviRix.Power.Math
 
             return new
             {
-                harmonicData = pHarmR,
+                harmonicData = harmonicData,
                 interHarmData = interHarmData,
                 harmPhaseData = harmPhaseData,
                 pHarmR = pHarmR,
@@ -2407,7 +2411,7 @@ namespace MelviRix.Power.Math
                 sigmaHarmonicData.Pfnd += harmonicData.P[0];
                 sigmaHarmonicData.Qfnd += harmonicData.Qfnd;
 
-                sigmaHarmonicData.Sfnd += System.Math.Sqrt(sigmaHarmonicData.Pfnd * sigmaHarmonicData.Pfnd + sigmaHarmonicData.Qfnd * sigmaHarmonicData.Qfnd);
+                sigmaHarmonicData.Sfnd += System.Math.Sqrt(harmonicData.P[0] * harmonicData.P[0] + harmonicData.Qfnd * harmonicData.Qfnd);
             }
 
 

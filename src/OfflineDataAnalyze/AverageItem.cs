@@ -51,7 +51,7 @@ namespace MelviRix.Power.Math
             }
             else if (monitorSetting.AvgType == (Int32)AverageTypes.Line)
             {
-                avgLength = 1;
+                avgLength = monitorSetting.AvgConstant;
             }
 
             if (avgLength > 0)
