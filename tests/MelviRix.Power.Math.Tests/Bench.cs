@@ -12,7 +12,7 @@ namespace MelviRix.Power.Math.Tests
     /// <summary>
     /// Settings and a PowerAnalyzer as a host program joins them: element i reads U from channel 2i and I from 2i+1.
     /// </summary>
-    internal class Bench
+    public class Bench
     {
         public AnalyzeParam Param = new AnalyzeParam() { AnalyzeInterval = 1000, RatedU = 230, RatedI = 5 };
         public SystemElement System = new SystemElement();
@@ -43,16 +43,20 @@ namespace MelviRix.Power.Math.Tests
             return this;
         }
 
+        /// <summary>
+        /// Analysis time handed to AnalyzeData; it moves on by each interval.
+        /// </summary>
+        public DateTime Time = new DateTime(2026, 1, 1);
+
         public AnalyzeData Analyze(long startNo, int dataNum, long analyzedTimes)
         {
             AnalyzeData data;
-            DateTime time = DateTime.Now;
-            Analyzer.AnalyzeData(FilterDataModel.Instance, Monitor, startNo, dataNum, analyzedTimes, new int[2 * Elements.Count], out data, ref time);
+            Analyzer.AnalyzeData(FilterDataModel.Instance, Monitor, startNo, dataNum, analyzedTimes, new int[2 * Elements.Count], out data, ref Time);
             return data;
         }
     }
 
-    internal static class Wave
+    public static class Wave
     {
         public const int Rate = 100000;
 
@@ -88,6 +92,19 @@ namespace MelviRix.Power.Math.Tests
             return channels;
         }
 
+        /// <summary>
+        /// Intervals of count samples, the rms of interval k scaled by scales[k].
+        /// </summary>
+        public static double[] Steps(int count, double rms, double phaseDeg, params double[] scales)
+        {
+            double[] x = Sine(count * scales.Length, Rate, rms, 50, phaseDeg);
+            for (int n = 0; n < x.Length; n++)
+            {
+                x[n] *= scales[n / count];
+            }
+            return x;
+        }
+
         public static void Store(int rate, params double[][] channels)
         {
             FilterDataModel.Instance.SetData(0, 1.0 / rate, channels);
@@ -97,7 +114,7 @@ namespace MelviRix.Power.Math.Tests
     /// <summary>
     /// The host program's receiver of the value statuses.
     /// </summary>
-    internal class Provider : IDataProvider
+    public class Provider : IDataProvider
     {
         public Dictionary<int, DataStatus> Statuses = new Dictionary<int, DataStatus>();
 
