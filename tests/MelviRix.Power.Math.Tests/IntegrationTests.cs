@@ -165,7 +165,7 @@ namespace MelviRix.Power.Math.Tests
                 Assert.Equal(50.0, line[t].Powers[0].p.UFreq, 3);
             }
             // P = U*I*cos30 of each interval, averaged over the last two
-            Assert.Equal((230 * 5 * 240.0 / 230 * 240 / 230 + 230 * 5 * 250.0 / 230 * 250 / 230) * 0.8660254 / 2, line[2].Powers[0].p.ActivePow, 0);
+            Assert.Equal((230 * 5 * 240.0 / 230 * 240 / 230 + 230 * 5 * 250.0 / 230 * 250 / 230) * 0.8660254 / 2, line[2].Powers[0].p.ActivePow, 0.5);
         }
     }
 }
