@@ -61,6 +61,11 @@ namespace MelviRix.Power.Math.Tests
         public const int Rate = 100000;
 
         /// <summary>
+        /// Phase (degrees) of half a sample at 50 Hz: the zero crossings fall between samples.
+        /// </summary>
+        public const double HalfSample = 0.09;
+
+        /// <summary>
         /// rms * sqrt2 * sin(2 pi f t + phase) + dc, plus harmonics given as (order, rms).
         /// </summary>
         public static double[] Sine(int count, int rate, double rms, double freq, double phaseDeg, double dc = 0, params (double order, double rms)[] harmonics)
@@ -86,8 +91,8 @@ namespace MelviRix.Power.Math.Tests
             double[][] channels = new double[6][];
             for (int e = 0; e < 3; e++)
             {
-                channels[2 * e] = Sine(count, Rate, 230 * (e == 1 ? phaseBScale : 1.0), 50, -120 * e);
-                channels[2 * e + 1] = Sine(count, Rate, 5, 50, -120 * e - lagDeg);
+                channels[2 * e] = Sine(count, Rate, 230 * (e == 1 ? phaseBScale : 1.0), 50, HalfSample - 120 * e);
+                channels[2 * e + 1] = Sine(count, Rate, 5, 50, HalfSample - 120 * e - lagDeg);
             }
             return channels;
         }
