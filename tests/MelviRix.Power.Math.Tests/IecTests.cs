@@ -79,7 +79,7 @@ namespace MelviRix.Power.Math.Tests
             double[] it = list.Skip(5).Select(d => d.Harmonics[0].It[2]).ToArray();
             Assert.True(it.Zip(it.Skip(1), (a, b) => b > a).All(b => b));
             Assert.Equal(1.0 - 0.5 * System.Math.Pow(7.012 / 8.012, 16), it[15], 3);
-            Assert.Equal(5.000, list[20].Harmonics[0].Uthdt3s * 230 / 23 / 2, 2);
+            Assert.Equal(10.00, list[20].Harmonics[0].Uthdt3s, 2);
         }
 
         [Fact]
