@@ -12,7 +12,7 @@ namespace MelviRix.Power.Math.Tests
     /// <summary>
     /// Settings and a PowerAnalyzer as a host program joins them: element i reads U from channel 2i and I from 2i+1.
     /// </summary>
-    public class Bench
+    internal class Bench
     {
         public AnalyzeParam Param = new AnalyzeParam() { AnalyzeInterval = 1000, RatedU = 230, RatedI = 5 };
         public SystemElement System = new SystemElement();
@@ -56,7 +56,7 @@ namespace MelviRix.Power.Math.Tests
         }
     }
 
-    public static class Wave
+    internal static class Wave
     {
         public const int Rate = 100000;
 
@@ -119,7 +119,7 @@ namespace MelviRix.Power.Math.Tests
     /// <summary>
     /// The host program's receiver of the value statuses.
     /// </summary>
-    public class Provider : IDataProvider
+    internal class Provider : IDataProvider
     {
         public Dictionary<int, DataStatus> Statuses = new Dictionary<int, DataStatus>();
 
