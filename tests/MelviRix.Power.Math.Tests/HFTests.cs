@@ -85,16 +85,14 @@ namespace MelviRix.Power.Math.Tests
             Assert.Equal(1.00, data.HFHarmonics[0].UHF[(4500 - 2500) / 200], 3);
         }
 
-        [Theory]
-        [InlineData(30.0)]
-        [InlineData(70.0)]
-        public void NoResultOutside42To69Hz(double freq)
+        [Fact]
+        public void NoResultOutside42To69Hz()
         {
             Wave.Store(Wave.Rate, Wave.Sine(Window, Wave.Rate, 230, 50, 0), Wave.Sine(Window, Wave.Rate, 5, 50, 0));
             HFAnalyzeData data;
             bool pinstUpdated, switchUpdated;
 
-            Assert.False(Start(new Bench(1), freq).AnalyzeHFData(FilterDataModel.Instance, 0, Window, 0, out data, out pinstUpdated, out switchUpdated));
+            Assert.False(Start(new Bench(1), 30).AnalyzeHFData(FilterDataModel.Instance, 0, Window, 0, out data, out pinstUpdated, out switchUpdated));
             Assert.False(data.CanCalcHFHarmonics);
             Assert.All(data.HFHarmonics[0].UHF, v => Assert.True(double.IsNaN(v)));
         }

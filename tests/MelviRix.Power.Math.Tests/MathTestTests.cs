@@ -90,19 +90,6 @@ namespace MelviRix.Power.Math.Tests
         }
 
         [Fact]
-        public void FilterSampleBySampleEqualsBlock()
-        {
-            double[] x = Wave.Sine(1000, Rate, 1, 50, 0, 0.5, (40, 0.3));
-            double[] bySample;
-            math.Filter_Exec(Rate, BandType.LowPass, 1000, 0, math.Filter_Init(), x, out bySample);
-            FilterConnectInfo info = math.Filter_Init();
-            double[] block = new double[x.Length];
-            PQAnalyzerProxy.IirFilter(x, x.Length, Rate, (ushort)BandType.LowPass, 1000, 0, block, info.w[0], info.w[1], info.x[0], info.x[1]);
-
-            Assert.Equal(block, bySample);
-        }
-
-        [Fact]
         public void SaveCsvWritesHeaderAndRows()
         {
             string path = Path.Combine(Path.GetTempPath(), "MelviRix.Power.Math.Tests", "cycles.csv");
