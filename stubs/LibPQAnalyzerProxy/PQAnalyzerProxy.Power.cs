@@ -104,11 +104,8 @@ namespace MelviRix.LibPQAnalyzerProxy
 
         public static void cal_power_only(double[] u, double[] i, uint len, int filterType, FilterConnectInfo filterInfo, int method, ref double act, ref double app)
         {
-            double urms, umn, udc, upkplus, upkminus, irms, imn, idc, ipkplus, ipkminus;
-            Values(u, len, out urms, out umn, out udc, out upkplus, out upkminus);
-            Values(i, len, out irms, out imn, out idc, out ipkplus, out ipkminus);
-            act = ActivePower(u, i, len);
-            app = ApparentPower(method, urms, irms, umn, imn, udc, idc);
+            double urms = 0, irms = 0, umn = 0, imn = 0, udc = 0, idc = 0, upkplus = 0, upkminus = 0, ipkplus = 0, ipkminus = 0;
+            cal_power(u, i, len, filterType, filterInfo, method, ref act, ref app, ref urms, ref irms, ref umn, ref imn, ref udc, ref idc, ref upkplus, ref upkminus, ref ipkplus, ref ipkminus);
         }
 
         /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MelviRix.Data.Core;
 using MelviRix.Power.Base;
 using Xunit;
 

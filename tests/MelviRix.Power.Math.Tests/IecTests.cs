@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using MelviRix.Power.Base;
 using Xunit;
 
 namespace MelviRix.Power.Math.Tests
