@@ -65,16 +65,24 @@ namespace MelviRix.Power.Math
                         for (int p = 0; p < 14; p++)
                         {
                             smooth.ElementData[i].Ut3s[j][p] = smooth.ElementData[i].Ut3s[j][p + 1];
+                            smooth.ElementData[i].Ugt3s[j][p] = smooth.ElementData[i].Ugt3s[j][p + 1];
+                            smooth.ElementData[i].Usgt3s[j][p] = smooth.ElementData[i].Usgt3s[j][p + 1];
                         } //for p < 14
                         smooth.ElementData[i].Ut3s[j][14] = double.NaN;
+                        smooth.ElementData[i].Ugt3s[j][14] = double.NaN;
+                        smooth.ElementData[i].Usgt3s[j][14] = double.NaN;
                     } //for j < 3상
 
                     //THD in 3sec Avg.
                     for (int p = 0; p < 14; p++)
                     {
                         smooth.ElementData[i].Uthdt3s[p] = smooth.ElementData[i].Uthdt3s[p + 1];
+                        smooth.ElementData[i].Uthdgt3s[p] = smooth.ElementData[i].Uthdgt3s[p + 1];
+                        smooth.ElementData[i].Uthdsgt3s[p] = smooth.ElementData[i].Uthdsgt3s[p + 1];
                     }
                     smooth.ElementData[i].Uthdt3s[14] = double.NaN;
+                    smooth.ElementData[i].Uthdgt3s[14] = double.NaN;
+                    smooth.ElementData[i].Uthdsgt3s[14] = double.NaN;
                 }// if != null
             } //for i < element cnt
 
@@ -87,7 +95,7 @@ namespace MelviRix.Power.Math
                     for (int j = 0; j < data.Harmonics[i].U.Length; j++)
                     {
                         smooth.ElementData[i].LastIig[j] = data.InterHarmonics[i].IIHarmGroup[j];
-                        smooth.ElementData[i].LastIigt[j] = data.InterHarmonics[i].IIHarmSGt[j];
+                        smooth.ElementData[i].LastIigt[j] = data.InterHarmonics[i].IIHarmGt[j];
 
                         smooth.ElementData[i].LastIisg[j] = data.InterHarmonics[i].IIHarmSubGroup[j];
                         smooth.ElementData[i].LastIisgt[j] = data.InterHarmonics[i].IIHarmSGt[j];

@@ -255,11 +255,20 @@ namespace MelviRix.Power.Math
                 SigmaElement sigmaElement = systemElement.GetSigmaElement(i);
                 if (sigmaElement.IsElementValid())
                 {
-                    SigmaPowers[i].MakeData(provider, sigmaElement.Wiring, IsUOverRange[i], IsIOverRange[i], buffer, ref dataIndex, ref mathMsg);
+                    //求和组的元素中有一个超出范围，则求和组超出范围
+                    bool isUOverRange = false;
+                    bool isIOverRange = false;
+                    for (int k = sigmaElement.EAIndex; k < sigmaElement.EAIndex + (sigmaElement.Wiring > 2 ? 3 : 2) && k < IsUOverRange.Length; k++)
+                    {
+                        isUOverRange |= IsUOverRange[k];
+                        isIOverRange |= IsIOverRange[k];
+                    }
+
+                    SigmaPowers[i].MakeData(provider, sigmaElement.Wiring, isUOverRange, isIOverRange, buffer, ref dataIndex, ref mathMsg);
 
                     if (SigmaHarmonics != null && SigmaHarmonics[i] != null)
                     {
-                        SigmaHarmonics[i].MakeSigmaData(provider, sigmaElement.Wiring, IsUOverRange[i], IsIOverRange[i], buffer, ref dataIndex, ref mathMsg);
+                        SigmaHarmonics[i].MakeSigmaData(provider, sigmaElement.Wiring, isUOverRange, isIOverRange, buffer, ref dataIndex, ref mathMsg);
                     }
                 }
             }

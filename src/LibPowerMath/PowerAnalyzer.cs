@@ -507,9 +507,12 @@ namespace MelviRix.Power.Math
                                 data.InterHarmonics[e].I5 = null;
                             }
 
-                            if(data.SigmaHarmonics != null)
+                            for (int k = 0; data.SigmaHarmonics != null && k < system.SigmaElementData.Count; k++)
                             {
-                                data.SigmaHarmonics[e] = new SigmaHarmonicData(param.IsIECMode);
+                                if (system.GetSigmaElement(k).EAIndex == e)
+                                {
+                                    data.SigmaHarmonics[k] = new SigmaHarmonicData(param.IsIECMode);
+                                }
                             }  
 
                             e++; 
@@ -1692,7 +1695,7 @@ namespace MelviRix.Power.Math
                 }
                 power.WPsold = power.WPsoldPlus + power.WPsoldMinus;
 
-                data.p.ITime = interval;
+                data.p.ITime = lastData.ITime + interval;
 
                 data.p.WP = lastData.WP + power.WP;
                 data.p.WPPlus = lastData.WPPlus + power.WPPlus;
@@ -1708,6 +1711,7 @@ namespace MelviRix.Power.Math
                 lastData.WP = data.p.WP;
                 lastData.WPPlus = data.p.WPPlus;
                 lastData.WPMinus = data.p.WPMinus;
+                lastData.WPsold = data.p.WPsold;
                 lastData.WPsoldPlus = data.p.WPsoldPlus;
                 lastData.WPsoldMinus = data.p.WPsoldMinus;
                 lastData.q = data.p.q;
@@ -1720,6 +1724,7 @@ namespace MelviRix.Power.Math
                 data.p.WP = lastData.WP;
                 data.p.WPPlus = lastData.WPPlus;
                 data.p.WPMinus = lastData.WPMinus;
+                data.p.WPsold = lastData.WPsold;
                 data.p.WPsoldPlus = lastData.WPsoldPlus;
                 data.p.WPsoldMinus = lastData.WPsoldMinus;
                 data.p.q = lastData.q;

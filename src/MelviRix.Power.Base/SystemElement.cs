@@ -33,7 +33,7 @@ namespace MelviRix.Power.Base
 
         public static string GetSigmaElementNo(int index)
         {
-            return (index + 1).ToString();
+            return ((char)('A' + index)).ToString();
         }
     }
 

@@ -39,7 +39,7 @@ namespace MelviRix.Power.Math.Tests
             int count = 23 * Window;
             double[] u = Wave.Sine(count, Wave.Rate, 230, 50, Wave.HalfSample, 0, (5, 11.5), (1.5, 2.0));
             double[] u5 = Wave.Sine(count, Wave.Rate, 11.5, 250, 5 * Wave.HalfSample);
-            double[] i = Wave.Sine(count, Wave.Rate, 5, 50, Wave.HalfSample - 30, 0, (3, 0.5), (15, 0.2), (21, 0.1));
+            double[] i = Wave.Sine(count, Wave.Rate, 5, 50, Wave.HalfSample - 30, 0, (3, 0.5), (15, 0.2), (21, 0.1), (4.1, 0.3));
             double[] i3 = Wave.Sine(count, Wave.Rate, 0.5, 150, 3 * (Wave.HalfSample - 30));
             for (int n = 102000; n < count; n++)
             {
@@ -69,10 +69,16 @@ namespace MelviRix.Power.Math.Tests
             Assert.Equal(System.Math.Sqrt(0.2 * 0.2 + 0.1 * 0.1), h.IPWHC, 4);
             Assert.Equal(0.1, h.IPOHC, 4);
             Assert.Equal(995.9, list[0].Powers[0].p.Pt, 1);
-            Assert.Equal(230 * 5 * System.Math.Cos(System.Math.PI / 6) / (System.Math.Sqrt(230 * 230 + 11.5 * 11.5 + 4) * System.Math.Sqrt(25 + 0.25 + 0.04 + 0.01)), list[0].Powers[0].p.PFt, 4);
+            Assert.Equal(230 * 5 * System.Math.Cos(System.Math.PI / 6) / (System.Math.Sqrt(230 * 230 + 11.5 * 11.5 + 4) * System.Math.Sqrt(25 + 0.25 + 0.04 + 0.01 + 0.09)), list[0].Powers[0].p.PFt, 4);
 
             // 3 s values: the rms of the last 15 windows; 1.5 s values: exponential towards the new value
             Assert.Equal(System.Math.Sqrt((10 * 23.0 * 23 + 5 * 11.5 * 11.5) / 15), list[14].Harmonics[0].Ut3s[4], 3);
+            Assert.Equal(list[14].Harmonics[0].Ut3s[4], list[14].Harmonics[0].UHarmGt3s[4], 3);
+            Assert.Equal(list[14].Harmonics[0].Ut3s[4], list[14].Harmonics[0].UHarmSGt3s[4], 3);
+            Assert.Equal(System.Math.Sqrt((10 * 10.0 * 10 + 5 * 5.0 * 5) / 15), list[14].Harmonics[0].UThdsgt3s, 3);
+            // 205 Hz lies in the interharmonic group of order 4, not in its subgroup; the 1.5 s values start at the first window
+            Assert.Equal(0.3, list[4].InterHarmonics[0].IIHarmGt[3], 3);
+            Assert.Equal(5.0, list[0].InterHarmonics[0].I5t[9], 3);
             Assert.Equal(23.0, list[19].Harmonics[0].Ut3s[4], 3);
             Assert.Equal(0.5, list[4].Harmonics[0].It[2], 3);
             double[] it = list.Skip(5).Select(d => d.Harmonics[0].It[2]).ToArray();

@@ -121,13 +121,31 @@ namespace MelviRix.Power.Math.Tests
         [Fact]
         public void SigmaGroupIntegratesItsElements()
         {
-            Bench bench = Start(5, 0, 1, 4);
+            Bench bench = Start(6, 0, 1, 4);
             bench.Analyzer.SetIntegrateStatus(IntegrateStatus.START);
             AnalyzeData data = Run(bench, 0, 5)[4];
 
+            Assert.Equal(5.0, data.SigmaPowers[0].p.ITime, 6);
             Assert.Equal(5 * 2987.7 / 3600, data.SigmaPowers[0].p.WP, 0.002);
             Assert.Equal(5 * 3450.0 / 3600, data.SigmaPowers[0].p.WS, 0.002);
             Assert.Equal(data.Powers[0].p.WP + data.Powers[1].p.WP + data.Powers[2].p.WP, data.SigmaPowers[0].p.WP, 9);
+            Assert.Equal(data.SigmaPowers[0].p.WP, data.SigmaPowers[0].p.WPsold, 9);
+
+            bench.Analyzer.SetIntegrateStatus(IntegrateStatus.OVERLOAD);
+            Assert.Equal(data.SigmaPowers[0].p.WPsold, Run(bench, 5, 6)[0].SigmaPowers[0].p.WPsold);
+        }
+
+        [Fact]
+        public void ElementWithoutChannelsIsNaNAndTheOthersAreMeasured()
+        {
+            Wave.Store(Wave.Rate, Wave.Sine(Count * 2, Wave.Rate, 230, 50, Wave.HalfSample), Wave.Sine(Count * 2, Wave.Rate, 5, 50, Wave.HalfSample - 30));
+            Bench bench = new Bench(2).Start();
+            bench.Analyzer.SetIntegrateStatus(IntegrateStatus.START);
+            AnalyzeData data = Run(bench, 0, 2)[1];
+
+            Assert.True(double.IsNaN(data.Powers[1].p.ActivePow));
+            Assert.Equal(995.9, data.Powers[0].p.ActivePow, 1);
+            Assert.Equal(2 * 995.9 / 3600, data.Powers[0].p.WP, 3);
         }
 
         private static List<AnalyzeData> Averaged(int avgType, params double[] scales)

@@ -153,6 +153,7 @@ namespace MelviRix.Power.Math.Tests
             Wave.Store(Wave.Rate, Wave.ThreePhase(Wave.Rate / 5, 30));
             Bench bench = new Bench(3, 4);
             bench.System.ElementData[0].U_Range = 100;
+            bench.System.ElementData[2].I_Range = 5;
             AnalyzeData data = bench.Start().Analyze(0, Wave.Rate / 5, 0);
 
             List<TagInfo> tags = data.MakeTags();
@@ -161,6 +162,7 @@ namespace MelviRix.Power.Math.Tests
             data.MakeData(provider, buffer);
 
             Assert.Equal(Enumerable.Range(0, tags.Count), tags.Select(t => t.Index));
+            Assert.Equal(tags.Count, tags.Select(t => t.Name).Distinct().Count());
             Assert.Equal(Enumerable.Range(0, tags.Count), provider.Statuses.Keys.OrderBy(k => k));
             Assert.Equal(0xAA, buffer[tags.Count * 8]);
             Assert.NotEqual(0xAA, buffer[tags.Count * 8 - 1]);
@@ -169,7 +171,10 @@ namespace MelviRix.Power.Math.Tests
             int urms = tags.Single(t => t.Name == "E1:Urms").Index;
             Assert.Equal(DataStatus.RangeUPkPlus, provider.Statuses[urms]);
             Assert.Equal(DataStatus.Normal, provider.Statuses[tags.Single(t => t.Name == "E2:Urms").Index]);
-            int ups = tags.Single(t => t.Name == "H1:Ups").Index;
+            // the Σ group over E1..E3 takes E1's U and E3's I over range
+            Assert.Equal(DataStatus.ValueOutOfRange, provider.Statuses[tags.Single(t => t.Name == "SA:Urms").Index]);
+            Assert.Equal(DataStatus.ValueOutOfRange, provider.Statuses[tags.Single(t => t.Name == "SA:Irms").Index]);
+            int ups = tags.Single(t => t.Name == "HA:Ups").Index;
             Assert.Equal(data.SigmaHarmonics[0].Ups, System.BitConverter.ToDouble(buffer, ups * 8));
 
             ETAData eta = new ETAData() { ETA = 0.95 };

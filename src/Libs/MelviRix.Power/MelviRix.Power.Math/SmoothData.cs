@@ -408,6 +408,8 @@ namespace MelviRix.Power.Math
             for (int i = 0; i < inter5HzCnt; i++)
             {
                 Ui5t[i] = new double[15];
+                LastIi5[i] = double.NaN;
+                LastIi5t[i] = double.NaN;
 
                 for (int j = 0; j < 15; j++)
                 {
