@@ -244,8 +244,8 @@ namespace MelviRix.Power.Math
                     int end_freq = 0;
                     if (i == 0)
                     {
-                        start_freq = 0;
-                        end_freq = hmax / 5 + 23;
+                        start_freq = hmax / 5 + 1;
+                        end_freq = start_freq + 39;
                     }
                     else
                     {
@@ -265,8 +265,8 @@ namespace MelviRix.Power.Math
                 return new
                 {
                     HF = hf,
-                    Total = haresult[0],
-                    Fnd = rms
+                    Total = rms,
+                    Fnd = haresult[0]
                 };
             }
         }

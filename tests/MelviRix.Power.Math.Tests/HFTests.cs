@@ -25,8 +25,8 @@ namespace MelviRix.Power.Math.Tests
         [Fact]
         public void J8_BandsOf200HzFrom2100Hz()
         {
-            // U: 1 V at 4100 Hz in the first window, 2 V in the second; I: 0.1 A at 6300 Hz
-            double[] u = Wave.Sine(2 * Window, Wave.Rate, 230, 50, 0, 0, (82, 1.0));
+            // U: 23 V 5th, 0.2 V at 2150 Hz, 1 V at 4100 Hz in the first window, 2 V in the second; I: 0.1 A at 6300 Hz
+            double[] u = Wave.Sine(2 * Window, Wave.Rate, 230, 50, 0, 0, (5, 23.0), (43, 0.2), (82, 1.0));
             double[] u2 = Wave.Sine(2 * Window, Wave.Rate, 1.0, 4100, 0);
             for (int n = Window; n < 2 * Window; n++)
             {
@@ -49,14 +49,15 @@ namespace MelviRix.Power.Math.Tests
             HFHarmonicData hf = list[0].HFHarmonics[0];
             Assert.Equal(2100, hf.HfFirst);
             Assert.Equal(35, hf.HfNum);
+            Assert.Equal(0.200, hf.UHF[0], 3);
             Assert.Equal(1.00, hf.UHF[(4100 - 2100) / 200], 3);
             Assert.Equal(0.0, hf.UHF[(3900 - 2100) / 200], 3);
             Assert.Equal(0.0, hf.UHF[(4300 - 2100) / 200], 3);
             Assert.Equal(0.100, hf.IHF[(6300 - 2100) / 200], 4);
             Assert.Equal(0.0, hf.IHF[(6100 - 2100) / 200], 4);
             Assert.Equal(50.0, hf.Pllf);
-            Assert.Equal(230.0, hf.UTotal, 1);
-            Assert.Equal(System.Math.Sqrt(230 * 230 + 1.0), hf.Ufnd, 1);
+            Assert.Equal(230.0, hf.Ufnd, 2);
+            Assert.Equal(System.Math.Sqrt(230 * 230 + 23 * 23), hf.UTotal, 2);
 
             HFHarmonicData next = list[1].HFHarmonics[0];
             Assert.Equal(2.00, next.UHF[10], 3);
