@@ -597,7 +597,7 @@ namespace MelviRix.Power.Math
 
                     int cycPoints0 = (int)System.Math.Round(dataFreq / fundwaveFreq);
 
-                    double tp0p = VShift - (double)cycIndexs_fix[0] / (double)cycPoints0 * 360;
+                    double tp0p = VShift - (double)cycIndexs_fix[0] * stepNum / (double)cycPoints0 * 360;
                     p0p = tp0p;
                     cycPoints = cycPoints0;
 
@@ -644,6 +644,7 @@ namespace MelviRix.Power.Math
                     while (no < startNo + dataNum && no >= filterData.OriginNo && no < filterData.OriginNo + filterData.DataNum) {
                         double Iut = filterData.GetCalcData(FilterType.V1, chNo, no);
                         double Iuv = filterData.GetCalcData(FilterType.V1, chNo + 1, no);
+                        double IuvLast = filterData.GetCalcData(FilterType.V1, chNo + 1, no > filterData.OriginNo ? no - 1 : no);
 
                         double BuutTheta = (no - startNo) / (double)cycPoints_x * 360;
                         double BuutThetaH = p0p_x + BuutTheta;
@@ -652,7 +653,7 @@ namespace MelviRix.Power.Math
 
                         double deltaPhi = (no - startNo) / (double)cycPoints_y * 360;
                         double deltaPhiH = p0p_y + deltaPhi;
-                        double deltaUInstant = (flickSet.VirtualFlickTestList[virIndex].Xfic.Value / (2 * System.Math.PI * freq)) * System.Math.Tan(deltaPhiH / 180 * System.Math.PI);
+                        double deltaUInstant = (flickSet.VirtualFlickTestList[virIndex].Xfic.Value / (2 * System.Math.PI * freq)) * (Iuv - IuvLast) / filterData.Interval;
 
                         double BUutSourceInstant = BuutInstant + BuutOffsetInstant + deltaUInstant;
                         VirtualData.Add(BUutSourceInstant);

@@ -18,14 +18,14 @@ namespace MelviRix.Power.Math.Tests
         }
 
         /// <summary>
-        /// Elements of 230 V * uEnvelope(t) and 5 A * iEnvelope(t) at 50 Hz, sampled at rate.
+        /// Elements of 230 V * uEnvelope(t) and 5 A * iEnvelope(t) lagging iLag degrees at 50 Hz, sampled at rate.
         /// </summary>
-        private static void Store(int seconds, Func<double, double> uEnvelope, Func<double, double> iEnvelope = null, int elements = 1, int rate = Rate)
+        private static void Store(int seconds, Func<double, double> uEnvelope, Func<double, double> iEnvelope = null, int elements = 1, int rate = Rate, double iLag = 0)
         {
             double[][] channels = new double[2 * elements][];
             for (int ch = 0; ch < channels.Length; ch++)
             {
-                channels[ch] = Wave.Sine(seconds * rate, rate, ch % 2 == 0 ? 230 : 5, 50, 0.9);
+                channels[ch] = Wave.Sine(seconds * rate, rate, ch % 2 == 0 ? 230 : 5, 50, ch % 2 == 0 ? 0.9 : 0.9 - iLag);
                 Func<double, double> envelope = ch % 2 == 0 ? uEnvelope : iEnvelope ?? (t => 1);
                 for (int n = 0; n < channels[ch].Length; n++)
                 {
@@ -158,14 +158,14 @@ namespace MelviRix.Power.Math.Tests
             Assert.True(double.IsNaN(list.Last().Flicks[0].FDmax));
         }
 
-        private double VirtualPst(double rfic)
+        private double VirtualPst(double rfic, double xfic = 0, double changesPerMinute = 110, double deltaI = 1.0, double iLag = 0, int rate = Rate)
         {
-            flickSet.VirtualFlickTestList = new List<VirtualFlickTestModel>() { new VirtualFlickTestModel() { RatedU = 400, Rfic = rfic, Xfic = 0, SkSnRate = 50 } };
+            flickSet.VirtualFlickTestList = new List<VirtualFlickTestModel>() { new VirtualFlickTestModel() { RatedU = 400, Rfic = rfic, Xfic = xfic, SkSnRate = 50 } };
             int seconds = CommonParams.FlickerInitTime + 62;
-            Store(seconds, t => 1, Rectangular(110, 1.0));
+            Store(seconds, t => 1, Rectangular(changesPerMinute, deltaI), 1, rate, iLag);
             FlickAnalyzer analyzer = Setup();
             analyzer.StartCalcFlick(new List<int>() { 1 }, 50, 230, 0);
-            return Run(analyzer, 0, seconds).Last().Flicks[0].FInstU;
+            return Run(analyzer, 0, seconds, null, rate).Last().Flicks[0].FInstU;
         }
 
         [Fact]
@@ -178,16 +178,35 @@ namespace MelviRix.Power.Math.Tests
             Assert.Equal(2.0, VirtualPst(0.2) / pst, 0.1);
         }
 
-        private List<FlickAnalyzeData> Switch(int virtualIndex, Func<double, double> uEnvelope, Func<double, double> iEnvelope, out int calced)
+        [Fact]
+        public void FictitiousReactanceActsOnTheCurrentStepAtAnyRate()
+        {
+            // a current lagging 90° steps by 5 A * 0.67 at 110 changes a minute: Xfic 0.5 ohm moves the
+            // grid's 230.9 V by 0.725 %, the table point of Pst 1
+            double deltaI = 0.00725 * 400 / System.Math.Sqrt(3) / (0.5 * 5);
+            double pst = VirtualPst(0, 0.5, 110, deltaI, 90);
+
+            Assert.Equal(1.00, pst, 0.05);
+            Assert.Equal(pst, VirtualPst(0, 0.5, 110, deltaI, 90, 2 * Rate), 0.01);
+        }
+
+        /// <summary>
+        /// Switching test of element k + 1 with virtualIndexes[k] (fictitious grid 0: Rfic 0.2 ohm, or -1: measured).
+        /// </summary>
+        private List<FlickAnalyzeData> Switch(int[] virtualIndexes, Func<double, double> uEnvelope, Func<double, double> iEnvelope, out int calced, int rate = Rate)
         {
             flickSet.VirtualFlickTestList.Add(new VirtualFlickTestModel() { RatedU = 400, Rfic = 0.2, Xfic = 0, SkSnRate = 50 });
             int searchStart = CommonParams.FlickerInitTime + 2;
-            Store(searchStart + 12, uEnvelope, iEnvelope);
-            FlickAnalyzer analyzer = Setup();
+            Store(searchStart + 12, uEnvelope, iEnvelope, virtualIndexes.Length, rate);
+            FlickAnalyzer analyzer = Setup(virtualIndexes.Length);
             int count = 0;
             analyzer.OnSwitchCalced = () => count++;
-            List<int> elements = new List<int>() { 1 };
-            analyzer.StartSwitchTest(elements, 50, 230, virtualIndex, 5);
+            List<int> elements = Enumerable.Range(1, virtualIndexes.Length).ToList();
+            for (int k = 0; k < virtualIndexes.Length; k++)
+            {
+                analyzer.StartSwitchTest(new List<int>() { k + 1 }, 50, 230, virtualIndexes[k], 5);
+            }
+            int virtualIndex = virtualIndexes[0];
             List<FlickAnalyzeData> list = Run(analyzer, 0, searchStart + 12, t =>
             {
                 if (t == searchStart)
@@ -202,7 +221,7 @@ namespace MelviRix.Power.Math.Tests
                 {
                     analyzer.StopSwitchTest(elements, virtualIndex);
                 }
-            });
+            }, rate);
             calced = count;
             return list;
         }
@@ -212,7 +231,7 @@ namespace MelviRix.Power.Math.Tests
         {
             int calced;
             int step = CommonParams.FlickerInitTime + 5;
-            List<FlickAnalyzeData> list = Switch(-1, t => t < step ? 1 : 1.03, null, out calced);
+            List<FlickAnalyzeData> list = Switch(new[] { -1 }, t => t < step ? 1 : 1.03, null, out calced);
             int stop = CommonParams.FlickerInitTime + 12;
 
             Assert.True(double.IsNaN(list[stop - 1].Switch[0].FDmax));
@@ -225,15 +244,21 @@ namespace MelviRix.Power.Math.Tests
         [Fact]
         public void FictitiousGridSwitchingGivesKfKuAndC()
         {
+            // the fictitious element first, a measured one second
             int calced;
-            SwitchData data = Switch(0, t => 1, Rectangular(110, 1.0), out calced)[CommonParams.FlickerInitTime + 12].Switch[0];
+            SwitchData data = Switch(new[] { 0, -1 }, t => 1, Rectangular(110, 1.0), out calced)[CommonParams.FlickerInitTime + 12].Switch[0];
             double pst = data.C / 50;
 
             Assert.True(pst > 0.1);
             Assert.Equal(data.C * System.Math.Pow(5, 0.31) / 130, data.FKf, 9);
-            Assert.True(data.FKu > 0);
+            // the grid's rms moves by Rfic * (7.5 A - 2.5 A)
+            Assert.Equal(System.Math.Sqrt(3) * 0.2 * 5 / 400 * 50, data.FKu, 0.005);
             // each interval from the 5th (tp) second of the search to the one that ends it
             Assert.Equal(7, calced);
+
+            SwitchData fast = Switch(new[] { 0 }, t => 1, Rectangular(110, 1.0), out calced, 2 * Rate)[CommonParams.FlickerInitTime + 12].Switch[0];
+            Assert.Equal(data.FDmax, fast.FDmax, 0.001);
+            Assert.Equal(data.C, fast.C, 0.5);
         }
     }
 }

@@ -199,7 +199,7 @@ namespace MelviRix.Power.Math
                         p0Tmp = 180.0;
                     }
                     cycPoints = (int)System.Math.Round(interval / freq);
-                    double phi = (double)newCrossPTList[0] / (double)cycPoints * 360.0;
+                    double phi = (double)newCrossPTList[0] * stepNum / (double)cycPoints * 360.0;
                     p0p = p0Tmp - phi;
                     retVal = true;
                 }
@@ -232,13 +232,14 @@ namespace MelviRix.Power.Math
                     {
                         double chVVal = filterData.GetCalcData(FilterType.Original, chNo, nowNo);
                         double chIVal = filterData.GetCalcData(FilterType.Original, chNo + 1, nowNo);
+                        double chIValLast = filterData.GetCalcData(FilterType.Original, chNo + 1, nowNo > filterData.OriginNo ? nowNo - 1 : nowNo);
                         double phiPNow = ((double)(nowNo - startNo) / (double)p0pCycPoints) * 360.0;
                         double phiP = p0p + phiPNow;
                         double vVal = System.Math.Sqrt(2.0 / 3.0) * flickSet.VirtualFlickTestList[virIndex].RatedU * System.Math.Sin((phiP / 180.0) * System.Math.PI);
                         double xVal = flickSet.VirtualFlickTestList[virIndex].Rfic.Value * chIVal;
                         double phiINow = (double)(nowNo - startNo) / (double)p0iCycPoints * 360;
                         double phiI = p0i + phiINow;
-                        double zVal = flickSet.VirtualFlickTestList[virIndex].Xfic.Value / (2 * System.Math.PI * (double)freq) * System.Math.Tan((phiI / 180.0) * System.Math.PI);
+                        double zVal = flickSet.VirtualFlickTestList[virIndex].Xfic.Value / (2 * System.Math.PI * (double)freq) * (chIVal - chIValLast) / filterData.Interval;
                         double sVal = vVal + xVal + zVal;
                         VirtualData.Add(sVal);
                         VirtualData2.Add(vVal);
@@ -579,7 +580,7 @@ namespace MelviRix.Power.Math
                                 kf = cf * System.Math.Pow(tp, 0.31) / 130.0;
                                 if (!double.IsNaN(this.maxRms) && !double.IsNaN(this.minRms))
                                 {
-                                    ku = System.Math.Pow(3.0, 2.0) * (this.maxRms - this.minRms) / flickSet.VirtualFlickTestList[virIndex].RatedU * this.flickSet.VirtualFlickTestList[virIndex].SkSnRate.Value;
+                                    ku = System.Math.Sqrt(3.0) * (this.maxRms - this.minRms) / flickSet.VirtualFlickTestList[virIndex].RatedU * this.flickSet.VirtualFlickTestList[virIndex].SkSnRate.Value;
                                 }
                             }
                             this.tmpTimes33 = 0.0;

@@ -390,8 +390,10 @@ namespace MelviRix.Power.Math
 								out fdmax,
 								out ftdt33,
 								out pinstList,
-								out pinstUpdated,
-								out flickUpdated);
+								out bool elementPinstUpdated,
+								out bool elementFlickUpdated);
+							pinstUpdated |= elementPinstUpdated;
+							flickUpdated |= elementFlickUpdated;
 
 							data.Flicks[i].FInstU = finstU;
 							data.Flicks[i].FLongU = flongU;
@@ -448,9 +450,11 @@ namespace MelviRix.Power.Math
 								out fdmax,
 								out tmp_Out9,
 								out pinstList,
-								out flickUpdated,
-								out bSwitchUpdate
+								out bool elementFlickUpdated,
+								out bool elementSwitchUpdate
 								);
+							flickUpdated |= elementFlickUpdated;
+							bSwitchUpdate |= elementSwitchUpdate;
 
 
 							data.Switch[i].FDmax = fdmax;
@@ -523,8 +527,10 @@ namespace MelviRix.Power.Math
 						out fdmax,
 						out ftdt33,
 						out pinstList,
-						out pinstUpdated,
-						out flickUpdated);
+						out bool elementPinstUpdated,
+						out bool elementFlickUpdated);
+					pinstUpdated |= elementPinstUpdated;
+					flickUpdated |= elementFlickUpdated;
 
 					data.Flicks[i].FInstU = finstU;
 					data.Flicks[i].FLongU = flongU;
