@@ -248,6 +248,7 @@ namespace MelviRix.Power.Math
                     || (devType == OsciDeviceType.PA2200 && oldRange != RangeType.R500000))
                 {
                     change = true;
+                    newRange = (RangeType)arrVal.GetValue(rangeMaxIndex);
                     for (int i = oldIndex + 1; i <= rangeMaxIndex; i++)
                     {
                         if (maxPkVal < (int)arrVal.GetValue(i) / 1000.0 && maxVal < 0.6 * (int)arrVal.GetValue(i) / 1000.0)
@@ -346,6 +347,7 @@ namespace MelviRix.Power.Math
                 if (oldRange != RangeType.R200000)
                 {
                     change = true;
+                    newRange = (RangeType)arrVal.GetValue(rangeMaxIndex);
                     for (int i = oldIndex + 1; i <= rangeMaxIndex; i++)
                     {
                         if (maxPkVal < (int)arrVal.GetValue(i) / 1000.0 && maxVal < 0.6 * (int)arrVal.GetValue(i) / 1000.0)
@@ -362,6 +364,7 @@ namespace MelviRix.Power.Math
                     || (devType == OsciDeviceType.PA2200 && oldRange != RangeType.R100))
                 {
                     change = true;
+                    newRange = (RangeType)arrVal.GetValue(rangeMinIndex);
                     for (int i = oldIndex - 1; i >= rangeMinIndex; i--)
                     {
                         if (maxVal > (int)arrVal.GetValue(i) / 6000.0

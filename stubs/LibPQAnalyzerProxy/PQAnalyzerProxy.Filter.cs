@@ -19,9 +19,10 @@ namespace MelviRix.LibPQAnalyzerProxy
             double[][] highPass = new double[Butterworth4Q.Length][];
             for (int s = 0; s < Butterworth4Q.Length; s++)
             {
-                double wc = 2 * System.Math.PI * (bandType == (ushort)BandType.BandPass ? cutoff2 : cutoff1);
+                // cutoffs pre-warped for the bilinear transform: gain 1/sqrt2 at each cutoff
+                double wc = 2.0 * rate * System.Math.Tan(System.Math.PI * (bandType == (ushort)BandType.BandPass ? cutoff2 : cutoff1) / rate);
                 lowPass[s] = Bilinear(rate, 0, 0, wc * wc, 1, wc / Butterworth4Q[s], wc * wc);
-                wc = 2 * System.Math.PI * cutoff1;
+                wc = 2.0 * rate * System.Math.Tan(System.Math.PI * cutoff1 / rate);
                 highPass[s] = Bilinear(rate, 1, 0, 0, 1, wc / Butterworth4Q[s], wc * wc);
             }
 

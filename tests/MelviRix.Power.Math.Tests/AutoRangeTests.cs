@@ -77,20 +77,21 @@ namespace MelviRix.Power.Math.Tests
         }
 
         [Theory]
-        [InlineData(OsciDeviceType.PA2200, RangeType.R500000, RangeType.R100)]
-        [InlineData(OsciDeviceType.PA4000DSP, RangeType.R1000000, RangeType.R200)]
-        public void DeviceLaddersEndAtTheirRanges(OsciDeviceType type, RangeType top, RangeType bottom)
+        [InlineData(OsciDeviceType.PA2200, RangeType.R200000, RangeType.R500000, RangeType.R100)]
+        [InlineData(OsciDeviceType.PA4000DSP, RangeType.R1000000, RangeType.R2000000, RangeType.R200)]
+        public void DeviceLaddersEndAtTheirRanges(OsciDeviceType type, RangeType belowTop, RangeType top, RangeType bottom)
         {
-            // 460 V and 500 A above the top ranges; I ends at 200 A on both devices
-            OsciDevice device = Device(RangeType.R500000, RangeType.R200000, 0.5, 0.01);
+            // 2300 V and 500 A: no range up the ladder holds them, so U and I end at the top
+            OsciDevice device = Device(belowTop, RangeType.R100000, 0.1, 0.01);
             AutoRange(device, type, 11);
             Assert.Equal(top, device.Channels[0].Range);
             Assert.Equal(RangeType.R200000, device.Channels[1].Range);
 
-            // 2.3 mV on the 0.2 V range
-            device = Device(RangeType.R200, RangeType.R200000, 1e5);
+            // 2.3 mV and 10 mA: no range down the ladder is small enough, so U and I end at the bottom
+            device = Device(RangeType.R200, RangeType.R1000, 1e5, 500);
             AutoRange(device, type, 11);
             Assert.Equal(bottom, device.Channels[0].Range);
+            Assert.Equal(bottom, device.Channels[1].Range);
         }
 
         [Fact]
