@@ -644,7 +644,9 @@ namespace MelviRix.Power.Math
                     while (no < startNo + dataNum && no >= filterData.OriginNo && no < filterData.OriginNo + filterData.DataNum) {
                         double Iut = filterData.GetCalcData(FilterType.V1, chNo, no);
                         double Iuv = filterData.GetCalcData(FilterType.V1, chNo + 1, no);
-                        double IuvLast = filterData.GetCalcData(FilterType.V1, chNo + 1, no > filterData.OriginNo ? no - 1 : no);
+                        long lastNo = no > filterData.OriginNo ? no - 1 : no;
+                        long nextNo = no + 1 < filterData.OriginNo + filterData.DataNum ? no + 1 : no;
+                        double IuvSlope = (filterData.GetCalcData(FilterType.V1, chNo + 1, nextNo) - filterData.GetCalcData(FilterType.V1, chNo + 1, lastNo)) / ((nextNo - lastNo) * filterData.Interval);
 
                         double BuutTheta = (no - startNo) / (double)cycPoints_x * 360;
                         double BuutThetaH = p0p_x + BuutTheta;
@@ -653,7 +655,7 @@ namespace MelviRix.Power.Math
 
                         double deltaPhi = (no - startNo) / (double)cycPoints_y * 360;
                         double deltaPhiH = p0p_y + deltaPhi;
-                        double deltaUInstant = (flickSet.VirtualFlickTestList[virIndex].Xfic.Value / (2 * System.Math.PI * freq)) * (Iuv - IuvLast) / filterData.Interval;
+                        double deltaUInstant = (flickSet.VirtualFlickTestList[virIndex].Xfic.Value / (2 * System.Math.PI * freq)) * IuvSlope;
 
                         double BUutSourceInstant = BuutInstant + BuutOffsetInstant + deltaUInstant;
                         VirtualData.Add(BUutSourceInstant);

@@ -232,14 +232,16 @@ namespace MelviRix.Power.Math
                     {
                         double chVVal = filterData.GetCalcData(FilterType.Original, chNo, nowNo);
                         double chIVal = filterData.GetCalcData(FilterType.Original, chNo + 1, nowNo);
-                        double chIValLast = filterData.GetCalcData(FilterType.Original, chNo + 1, nowNo > filterData.OriginNo ? nowNo - 1 : nowNo);
+                        long lastNo = nowNo > filterData.OriginNo ? nowNo - 1 : nowNo;
+                        long nextNo = nowNo + 1 < filterData.OriginNo + filterData.DataNum ? nowNo + 1 : nowNo;
+                        double chISlope = (filterData.GetCalcData(FilterType.Original, chNo + 1, nextNo) - filterData.GetCalcData(FilterType.Original, chNo + 1, lastNo)) / ((nextNo - lastNo) * filterData.Interval);
                         double phiPNow = ((double)(nowNo - startNo) / (double)p0pCycPoints) * 360.0;
                         double phiP = p0p + phiPNow;
                         double vVal = System.Math.Sqrt(2.0 / 3.0) * flickSet.VirtualFlickTestList[virIndex].RatedU * System.Math.Sin((phiP / 180.0) * System.Math.PI);
                         double xVal = flickSet.VirtualFlickTestList[virIndex].Rfic.Value * chIVal;
                         double phiINow = (double)(nowNo - startNo) / (double)p0iCycPoints * 360;
                         double phiI = p0i + phiINow;
-                        double zVal = flickSet.VirtualFlickTestList[virIndex].Xfic.Value / (2 * System.Math.PI * (double)freq) * (chIVal - chIValLast) / filterData.Interval;
+                        double zVal = flickSet.VirtualFlickTestList[virIndex].Xfic.Value / (2 * System.Math.PI * (double)freq) * chISlope;
                         double sVal = vVal + xVal + zVal;
                         VirtualData.Add(sVal);
                         VirtualData2.Add(vVal);
