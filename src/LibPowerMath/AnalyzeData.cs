@@ -258,7 +258,7 @@ namespace MelviRix.Power.Math
                     //求和组的元素中有一个超出范围，则求和组超出范围
                     bool isUOverRange = false;
                     bool isIOverRange = false;
-                    for (int k = sigmaElement.EAIndex; k < sigmaElement.EAIndex + (sigmaElement.Wiring > 2 ? 3 : 2) && k < IsUOverRange.Length; k++)
+                    for (int k = sigmaElement.EAIndex; k < sigmaElement.EAIndex + (sigmaElement.Wiring > 2 ? 3 : 2); k++)
                     {
                         isUOverRange |= IsUOverRange[k];
                         isIOverRange |= IsIOverRange[k];
