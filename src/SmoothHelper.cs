@@ -189,7 +189,7 @@ namespace MelviRix.Power.Math
                         smooth.ElementData[i].UHFtotalt[k] = smooth.ElementData[i].UHFtotalt[k + 1];
                     }//for k < j
 
-                    smooth.ElementData[i].Ufndt3s[14] = double.NaN;
+                    smooth.ElementData[i].UHFfndt[14] = double.NaN;
                     smooth.ElementData[i].UHFtotalt[14] = double.NaN;
 
                 }// if != null

@@ -162,8 +162,8 @@ namespace MelviRix.Power.Math
 
             try
             {
-                FileStream fs = new FileStream(fullPath, System.IO.FileMode.Create, System.IO.FileAccess.Write);
-                StreamWriter sw = new StreamWriter(fs, Encoding.UTF8);
+                using FileStream fs = new FileStream(fullPath, System.IO.FileMode.Create, System.IO.FileAccess.Write);
+                using StreamWriter sw = new StreamWriter(fs, Encoding.UTF8);
 
                 string rowStr = "数据点,半周波点数,整周波点数,频率";
                 sw.WriteLine(rowStr);

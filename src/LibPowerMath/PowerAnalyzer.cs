@@ -183,9 +183,9 @@ namespace MelviRix.Power.Math
                     data = this.Prepare(data, startNo, dataNum, lastMaxFreqs);
 
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    
+                    LogWriter.Instance.WriteToLog(EventLogEntryType.Error, string.Format("prepare：{0}", ex.ToString()));
                 }
                 
 
@@ -766,6 +766,10 @@ namespace MelviRix.Power.Math
 
                         });
                 }
+                else
+                {
+                    tasks[2 * j] = tasks[2 * j + 1] = Task.FromResult(new List<double>[] { new List<double>(), new List<double>() });
+                }
             }
 
             Task.WaitAll(tasks);
@@ -807,11 +811,11 @@ namespace MelviRix.Power.Math
                     {
                         integDataList.Add(value);  //积分输入通道链表
                     }
-
-                    data[0] = dataList;
-                    data[1] = integDataList;
                 }
             }
+
+            data[0] = dataList;
+            data[1] = integDataList;
 
             return data;
         }
@@ -971,6 +975,11 @@ namespace MelviRix.Power.Math
                     List<double> wiringCurrentData = filterData.GetCalcDataList(FilterType.HARMONIC, currentChNoList[i], startNo, (int)(endNo - startNo + 1));
                     wiringVoltageList.Add(wiringVoltageData);
                     wiringCurrentList.Add(wiringCurrentData);
+                }
+                else
+                {
+                    wiringVoltageList.Add(new List<double>());
+                    wiringCurrentList.Add(new List<double>());
                 }
             }
         }

@@ -105,8 +105,9 @@ namespace MelviRix.Power.Math
             {
                 thita *= -1;
             }
-            TagDataHelper.MakeDataBuffer(provider, pf, buffer, ref index, ref tagIndex, statusP);
-            TagDataHelper.MakeDataBuffer(provider, thita, buffer, ref index, ref tagIndex, statusP);
+            DataStatus statusPf = double.IsNaN(pf) ? DataStatus.Nan : statusP;
+            TagDataHelper.MakeDataBuffer(provider, pf, buffer, ref index, ref tagIndex, statusPf);
+            TagDataHelper.MakeDataBuffer(provider, thita, buffer, ref index, ref tagIndex, statusPf);
             TagDataHelper.MakeDataBuffer(provider, p.Umn, buffer, ref index, ref tagIndex, statusU);
             TagDataHelper.MakeDataBuffer(provider, p.Imn, buffer, ref index, ref tagIndex, statusI);
             TagDataHelper.MakeDataBuffer(provider, p.Udc, buffer, ref index, ref tagIndex, statusU);

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using MelviRix.Data.Core;
 using Xunit;
 
 namespace MelviRix.Power.Math.Tests
@@ -85,6 +86,24 @@ namespace MelviRix.Power.Math.Tests
             Assert.True(it.Zip(it.Skip(1), (a, b) => b > a).All(b => b));
             Assert.Equal(1.0 - 0.5 * System.Math.Pow(7.012 / 8.012, 16), it[15], 3);
             Assert.Equal(10.00, list[20].Harmonics[0].Uthdt3s, 2);
+        }
+
+        [Fact]
+        public void FifthHarmonicCurrentPhaseAndTotalPowerTags()
+        {
+            // I5 lies 150° from 5 x U1: P5 = 23 V * 1 A * cos 150° lowers the total
+            double[] u = Wave.Sine(2 * Window, Wave.Rate, 230, 50, 20, 0, (5, 23));
+            double[] i = Wave.Sine(2 * Window, Wave.Rate, 5, 50, -10);
+            double[] i5 = Wave.Sine(2 * Window, Wave.Rate, 1, 250, 5 * 20 + 150);
+            AnalyzeData data = Run(50, 1, u, i.Zip(i5, (a, b) => a + b).ToArray())[0];
+            List<TagInfo> tags = data.MakeTags();
+            byte[] buffer = new byte[tags.Count * 8];
+            data.MakeData(new Provider(), buffer);
+            double total = 230 * 5 * System.Math.Cos(System.Math.PI / 6) + 23 * System.Math.Cos(5 * System.Math.PI / 6);
+
+            Assert.Equal(150.0, System.BitConverter.ToDouble(buffer, tags.Single(t => t.Name == "H1:PhiI5U1").Index * 8), 1);
+            Assert.Equal(total, System.BitConverter.ToDouble(buffer, tags.Single(t => t.Name == "H1:P_Total").Index * 8), 1);
+            Assert.Equal(total, System.BitConverter.ToDouble(buffer, tags.Single(t => t.Name == "H1:Pt1.5s_T").Index * 8), 1);
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using MelviRix.Power.Base;
 using Xunit;
 
@@ -146,6 +147,15 @@ namespace MelviRix.Power.Math.Tests
             Assert.True(double.IsNaN(data.Powers[1].p.ActivePow));
             Assert.Equal(995.9, data.Powers[0].p.ActivePow, 1);
             Assert.Equal(2 * 995.9 / 3600, data.Powers[0].p.WP, 3);
+
+            // a Σ group whose third element has no channels, then an interval past the stored samples
+            Wave.Store(Wave.Rate, Wave.ThreePhase(Count, 30).Take(4).ToArray());
+            Bench group = new Bench(3, 4).Start();
+            data = group.Analyze(0, Count, 0);
+            Assert.Equal(995.9, data.Powers[1].p.ActivePow, 1);
+            Assert.True(double.IsNaN(data.Powers[2].p.ActivePow));
+            Assert.True(double.IsNaN(data.SigmaPowers[0].p.ActivePow));
+            Assert.True(double.IsNaN(group.Analyze(Count, Count, 1).Powers[0].p.ActivePow));
         }
 
         private static List<AnalyzeData> Averaged(int avgType, params double[] scales)

@@ -177,6 +177,17 @@ namespace MelviRix.Power.Math.Tests
             int ups = tags.Single(t => t.Name == "HA:Ups").Index;
             Assert.Equal(data.SigmaHarmonics[0].Ups, System.BitConverter.ToDouble(buffer, ups * 8));
 
+            // no load: S is 0, so ΣPF and ΣPhi have no value
+            double[][] noLoad = Wave.ThreePhase(Wave.Rate / 5, 30);
+            for (int e = 0; e < 3; e++)
+            {
+                noLoad[2 * e + 1] = new double[Wave.Rate / 5];
+            }
+            Wave.Store(Wave.Rate, noLoad);
+            provider = new Provider();
+            new Bench(3, 4).Start().Analyze(0, Wave.Rate / 5, 0).MakeData(provider, buffer);
+            Assert.Equal(DataStatus.Nan, provider.Statuses[tags.Single(t => t.Name == "SA:PF").Index]);
+
             ETAData eta = new ETAData() { ETA = 0.95 };
             int etaIndex = 0, index = 0;
             Assert.Single(eta.MakeTags(1, new ETAElement() { PRange = 100 }, ref etaIndex));

@@ -715,9 +715,8 @@ namespace MelviRix.Power.Math
                 for (int loop = 0; loop < this.harmonicTimeNum; loop++)
                 {
                     TagDataHelper.MakeDataBuffer(provider, this.p[loop], buffer, ref index, ref tagIndex, statusWS);
-                    ptotal += p[loop] * p[loop];
+                    ptotal += p[loop];
                 }
-                ptotal = System.Math.Sqrt(ptotal);
                 if (isIecMode)
                 {
                     for (int loop = 0; loop < this.harmonicTimeNum; loop++)
@@ -770,9 +769,8 @@ namespace MelviRix.Power.Math
                     for (int loop = 0; loop < this.harmonicTimeNum; loop++)
                     {
                         TagDataHelper.MakeDataBuffer(provider, this.calcpt[loop], buffer, ref index, ref tagIndex, statusWS);
-                        ptotalt += this.calcpt[loop] * this.calcpt[loop];
+                        ptotalt += this.calcpt[loop];
                     }
-                    ptotalt = System.Math.Sqrt(ptotalt);
                 }
                 TagDataHelper.MakeDataBuffer(provider, this.u[0], buffer, ref index, ref tagIndex, statusU);
                 TagDataHelper.MakeDataBuffer(provider, this.i[0], buffer, ref index, ref tagIndex, statusI);
@@ -900,7 +898,7 @@ namespace MelviRix.Power.Math
                     {
                         TagDataHelper.MakeDataBuffer(provider, ((100.0 * this.calcIth3Ssg[loop]) / undit3s), buffer, ref index, ref tagIndex, statusI);
                     }
-                    TagDataHelper.MakeDataBuffer(provider, ((this.phiI[4] - this.phiU[0]) * 5.0), buffer, ref index, ref tagIndex, DataStatus.Normal);
+                    TagDataHelper.MakeDataBuffer(provider, PowerAnalyzer.CalcPhase(this.phiI[4], (this.phiU[0] * 5.0) % 360.0), buffer, ref index, ref tagIndex, DataStatus.Normal);
                     return;
                 }
                 return;

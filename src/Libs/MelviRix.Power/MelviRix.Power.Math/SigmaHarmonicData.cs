@@ -151,7 +151,7 @@ namespace MelviRix.Power.Math
                     tags.Add(TagInfoHelper.MakeTagInfo(ref tagIndex, "H" + no + ":Uzst", "H_" + eleChar + ":" + "Uzst3s", "V", 6, -sigma.URange, sigma.URange, false));
                 }
 
-                tags.Add(TagInfoHelper.MakeTagInfo(ref tagIndex, "H" + no + ":Uunb", "H_" + eleChar + ":" + "Uunb", "V", 5, -sigma.URange, sigma.URange, false));
+                tags.Add(TagInfoHelper.MakeTagInfo(ref tagIndex, "H" + no + ":Uunb", "H_" + eleChar + ":" + "Uunb", string.Empty, 5, -sigma.URange, sigma.URange, false));
 
                 if (isIecMode)
                 {
@@ -198,8 +198,8 @@ namespace MelviRix.Power.Math
             TagDataHelper.MakeDataBuffer(provider, PhiU2U1fnd, buffer, ref index, ref tagIndex, uStatus);
             TagDataHelper.MakeDataBuffer(provider, PhiU3U1fnd, buffer, ref index, ref tagIndex, uStatus);
             TagDataHelper.MakeDataBuffer(provider, PhiI1U1fnd, buffer, ref index, ref tagIndex, uStatus);
-            TagDataHelper.MakeDataBuffer(provider, PhiI2I1fnd, buffer, ref index, ref tagIndex, uStatus);
-            TagDataHelper.MakeDataBuffer(provider, PhiI3I1fnd, buffer, ref index, ref tagIndex, uStatus);
+            TagDataHelper.MakeDataBuffer(provider, PhiI2I1fnd, buffer, ref index, ref tagIndex, iStatus);
+            TagDataHelper.MakeDataBuffer(provider, PhiI3I1fnd, buffer, ref index, ref tagIndex, iStatus);
 
             if (wiringType == 3 || wiringType == 4)
             {
