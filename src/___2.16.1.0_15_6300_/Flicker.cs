@@ -1,3 +1,4 @@
+using MelviRix.Log;
 using MelviRix.Power.Base;
 using MelviRix.LibPQAnalyzerProxy;
 using System;
@@ -212,6 +213,7 @@ namespace MelviRix.Power.Math
             if (sampleRate >= baseSampleRate) {
                 stepNum = sampleRate / baseSampleRate;
                 sampleRate = baseSampleRate;
+                canCalcFlick = true;
             } else {
                 stepNum = 1;
 
@@ -334,7 +336,7 @@ namespace MelviRix.Power.Math
 
                     int i;
                     for (i = 0; i < dataList.Count; i++) {
-                        if (flickDataLength >= dataNumPerPst && calcedDataNum >= dataNumPerCyc)
+                        if (flickDataLength >= dataNumPerPst || calcedDataNum >= dataNumPerCyc)
                             break;
 
                         flickBuffer[calcedDataNum] = dataList[i];
@@ -468,7 +470,7 @@ namespace MelviRix.Power.Math
 
                     }
 
-                    if (dataNum > 0) {
+                    if (dataNum > 0 && i > 0) {
                         double tempPinstMax;
                         double tempInstFlick;
                         double tempLongFlick;
@@ -481,6 +483,16 @@ namespace MelviRix.Power.Math
                         bool tempIsFlickUpdated;
 
                         CalcFlickInst(chNo, startNo, dataNum, vol, freq, out tempPinstMax, out tempInstFlick, out tempLongFlick, out tempdc, out tempdmax, out tempdTdt33, out tempPinstList, out tempIsPinstUpdated, out tempIsFlickUpdated);
+
+                        pinstList.AddRange(tempPinstList);
+                        isPinstUpdated |= tempIsPinstUpdated;
+                        isFlickUpdated |= tempIsFlickUpdated;
+                        pinstMax = tempPinstMax;
+                        instFlick = tempInstFlick;
+                        longFlick = tempLongFlick;
+                        dc = tempdc;
+                        dmax = tempdmax;
+                        dTdt33 = tempdTdt33;
                     }
                 }
 
@@ -511,7 +523,8 @@ namespace MelviRix.Power.Math
                 }
                 #endregion
 
-            } catch (Exception) {
+            } catch (Exception ex) {
+                LogWriter.Instance.WriteToLog(EventLogEntryType.Error, string.Format("calc Flicker：{0}", ex.ToString()));
             }
         }
 
@@ -782,8 +795,8 @@ namespace MelviRix.Power.Math
                                 if (isSteady) {
                                     isSteady = false;
                                     tmpTimes = 0.0;
-                                    for (int j = 0; j < dataList.Count; j++) {
-                                        dataList[j] = double.NaN;
+                                    for (int j = 0; j < tmpRms.Count; j++) {
+                                        tmpRms[j] = double.NaN;
                                     }
                                 }
                             } else {

@@ -143,6 +143,44 @@ namespace MelviRix.Power.Math.Tests
             Assert.Equal(100, list[CommonParams.FlickerInitTime + 1].Flicks[1].PinstList.Count);
             Assert.Empty(list[CommonParams.FlickerInitTime + 2].Flicks[1].PinstList);
             Assert.Empty(list[CommonParams.FlickerInitTime + 4].Flicks[1].PinstList);
+
+            // one element: paused, then resumed without a new warm-up
+            analyzer = Setup();
+            elements = new List<int>() { 1 };
+            analyzer.StartCalcFlick(elements, 50, 230, -1);
+            list = Run(analyzer, 0, CommonParams.FlickerInitTime + 5, t =>
+            {
+                if (t == CommonParams.FlickerInitTime + 2 || t == CommonParams.FlickerInitTime + 4)
+                {
+                    analyzer.TestPause(t == CommonParams.FlickerInitTime + 2, elements, 50, 230, -1);
+                }
+            });
+            Assert.Empty(list[CommonParams.FlickerInitTime + 3].Flicks[0].PinstList);
+            Assert.Equal(100, list[CommonParams.FlickerInitTime + 4].Flicks[0].PinstList.Count);
+        }
+
+        [Fact]
+        public void TwoSecondIntervalsKeepEveryPinstAndAnIntervalPastTheStoreReadsNothing()
+        {
+            int seconds = CommonParams.FlickerInitTime + 62;
+            Store(seconds, Rectangular(110, 0.00725));
+            FlickAnalyzer analyzer = Setup();
+            List<int> elements = new List<int>() { 1 };
+            analyzer.StartCalcFlick(elements, 50, 230, -1);
+            analyzer.StartSwitchTest(elements, 50, 230, -1, 5);
+            FlickAnalyzeData data = null;
+            bool pinstUpdated, flickUpdated;
+            for (int t = 0; t <= seconds; t += 2)
+            {
+                if (t == CommonParams.FlickerInitTime + 2)
+                {
+                    analyzer.StartCalcSwitch(elements, -1);
+                }
+                analyzer.AnalyzeData(FilterDataModel.Instance, (long)t * Rate, 2 * Rate, t, out data, out pinstUpdated, out flickUpdated);
+                Assert.Equal(t >= CommonParams.FlickerInitTime && t < seconds ? 200 : 0, data.Flicks[0].PinstList.Count);
+            }
+
+            Assert.Equal(1.00, data.Flicks[0].FInstU, 0.05);
         }
 
         [Fact]
@@ -239,6 +277,10 @@ namespace MelviRix.Power.Math.Tests
             Assert.True(double.IsNaN(list[stop].Switch[0].C));
             Assert.True(double.IsNaN(list[stop + 1].Switch[0].FDmax));
             Assert.Equal(0, calced);
+
+            // a step of 0.7 %, steady again after 2 s, then one of 2 %: each from the steady level before it
+            list = Switch(new[] { -1 }, t => t < step ? 1 : t < step + 3 ? 1.007 : 1.027, null, out calced);
+            Assert.Equal(0.02, list[stop].Switch[0].FDmax, 4);
         }
 
         [Fact]
@@ -259,6 +301,26 @@ namespace MelviRix.Power.Math.Tests
             SwitchData fast = Switch(new[] { 0 }, t => 1, Rectangular(110, 1.0), out calced, 2 * Rate)[CommonParams.FlickerInitTime + 12].Switch[0];
             Assert.Equal(data.FDmax, fast.FDmax, 0.001);
             Assert.Equal(data.C, fast.C, 0.5);
+
+            // a second search of the same test, with the current steady: Ku from its own extremes
+            int start = CommonParams.FlickerInitTime + 2;
+            Store(start + 23, t => 1, t => t < start + 10 ? Rectangular(110, 1.0)(t) : 1);
+            FlickAnalyzer analyzer = Setup();
+            List<int> one = new List<int>() { 1 };
+            analyzer.StartSwitchTest(one, 50, 230, 0, 5);
+            List<FlickAnalyzeData> list = Run(analyzer, 0, start + 23, t =>
+            {
+                if (t == start || t == start + 11)
+                {
+                    analyzer.StartCalcSwitch(one, 0);
+                }
+                else if (t == start + 10 || t == start + 21)
+                {
+                    analyzer.StopCalcSwitch(one, 0);
+                }
+            });
+            Assert.Equal(data.FKu, list[start + 10].Switch[0].FKu, 9);
+            Assert.Equal(0.0, list[start + 21].Switch[0].FKu, 6);
         }
     }
 }

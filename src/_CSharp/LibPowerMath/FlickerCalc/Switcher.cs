@@ -97,6 +97,7 @@ namespace MelviRix.Power.Math
             {
                 this.stepNum = this.sampleRate / baseSampleRate;
                 this.sampleRate = baseSampleRate;
+                this.canCalcFlick = true;
             }
             else
             {
@@ -360,9 +361,9 @@ namespace MelviRix.Power.Math
                                 {
                                     isSteady = false;
                                     tmpTimes = 0.0;
-                                    for (int count2 =0;count2< tmpRms_not_nan.Count; count2++)
+                                    for (int count2 =0;count2< tmpRms.Count; count2++)
                                     {
-                                        tmpRms_not_nan[count2]= double.NaN;
+                                        tmpRms[count2]= double.NaN;
                                     }
                                 }
                             }
@@ -589,6 +590,8 @@ namespace MelviRix.Power.Math
                             this.maxTimes33 = 0.0;
                             this.tmpDc = 0.0;
                             this.tmpDmax = 0.0;
+                            this.maxRms = double.NaN;
+                            this.minRms = double.NaN;
                             instFlick = pst;
                             this.preInstFlickValue = instFlick;
                             this.prePinstMax = pinstMax;
@@ -603,7 +606,7 @@ namespace MelviRix.Power.Math
                         this.fpstData = new List<double>();
                     }
                 }
-                if (dataNum > 0)
+                if (dataNum > 0 && num > 0)
                 {
                     double tmpKf = 0.0;
                     double tmpKu = 0.0;

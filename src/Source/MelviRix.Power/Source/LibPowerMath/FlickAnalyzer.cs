@@ -178,8 +178,7 @@ namespace MelviRix.Power.Math
 		public void TestPause(bool isPause, List<int> elementsNo, int freqType, int volType, int virtualIndex)
 		{
 			if (this.flickAnalyzers != null 
-				&& this.flickAnalyzers.Count > 1
-				&& this.flickAnalyzers[0] != null)
+				&& elementsNo.Exists(no => this.flickAnalyzers[no - 1] != null))
 			{
 				foreach (int no in elementsNo)
 				{
@@ -187,7 +186,7 @@ namespace MelviRix.Power.Math
 					lock (lockObject)
 					{
 #endif
-					this.flickAnalyzers[no - 1].SetPause(isPause);
+					this.flickAnalyzers[no - 1]?.SetPause(isPause);
 #if true
 					}
 #endif
@@ -358,6 +357,10 @@ namespace MelviRix.Power.Math
 						i < this.elements.Count;
 						++i)
 					{
+#if true
+						lock (lockObject)
+						{
+#endif
 						if (this.flickAnalyzers[i] != null)
 						{
 							double pinstMax = 0;
@@ -403,6 +406,9 @@ namespace MelviRix.Power.Math
 							data.Flicks[i].PinstMax = pinstMax;
 							data.Flicks[i].PinstList = pinstList;
 						}
+#if true
+						}
+#endif
 					}
 
 					bool bSwitchUpdate = false;
