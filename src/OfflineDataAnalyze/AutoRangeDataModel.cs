@@ -83,8 +83,8 @@ namespace MelviRix.Power.Math
 
                     for (int k = 0; k < sub; k++)
                     {
-                        rmsList.Add(data.Powers[i + k].p.Urms / dev.Channels[2 * i].A);
-                        peakList.Add(data.Powers[i + k].p.Upk / dev.Channels[2 * i].A);
+                        rmsList.Add(data.Powers[i + k].p.Urms / dev.Channels[2 * (i + k)].A);
+                        peakList.Add(data.Powers[i + k].p.Upk / dev.Channels[2 * (i + k)].A);
                     }
 
                     RangeType newRange = dev.Channels[2 * i].Range;
@@ -136,8 +136,8 @@ namespace MelviRix.Power.Math
 
                     for (int k = 0; k < sub; k++)
                     {
-                        rmsList.Add(data.Powers[i + k].p.Irms / dev.Channels[2 * i + 1].A);
-                        peakList.Add(data.Powers[i + k].p.Ipk / dev.Channels[2 * i + 1].A);
+                        rmsList.Add(data.Powers[i + k].p.Irms / dev.Channels[2 * (i + k) + 1].A);
+                        peakList.Add(data.Powers[i + k].p.Ipk / dev.Channels[2 * (i + k) + 1].A);
                     }
 
                     RangeType newRange = dev.Channels[2 * i + 1].Range;
@@ -350,7 +350,7 @@ namespace MelviRix.Power.Math
                     newRange = (RangeType)arrVal.GetValue(rangeMaxIndex);
                     for (int i = oldIndex + 1; i <= rangeMaxIndex; i++)
                     {
-                        if (maxPkVal < (int)arrVal.GetValue(i) / 1000.0 && maxVal < 0.6 * (int)arrVal.GetValue(i) / 1000.0)
+                        if (maxPkVal < (int)arrVal.GetValue(i) / 1000.0 && maxVal < 0.5 * (int)arrVal.GetValue(i) / 1000.0)
                         {
                             newRange = (RangeType)arrVal.GetValue(i);
                             break;
