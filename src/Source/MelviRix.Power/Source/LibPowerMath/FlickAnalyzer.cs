@@ -499,6 +499,10 @@ namespace MelviRix.Power.Math
 
 			for (int i = 0; i < this.elements.Count; ++i)
 			{
+#if true
+				lock (lockObject)
+				{
+#endif
 				if (this.flickAnalyzers[i] != null)
 				{
 					double pinstMax = 0;
@@ -546,6 +550,9 @@ namespace MelviRix.Power.Math
 					data.Flicks[i].PinstMax = pinstMax;
 					data.Flicks[i].PinstList = pinstList;
 				}
+#if true
+				}
+#endif
 			}
 
 			return data;
