@@ -248,124 +248,124 @@ namespace MelviRix.Power.Math
 
         public double ptotalt;
 
-        private double[] calcit;
+        private double[] it;
 
         public double[] It
         {
-            get { return calcit; }
-            set { calcit = value; }
+            get { return it; }
+            set { it = value; }
         }
 
-        private double[] calcpt;
+        private double[] pt;
 
         public double[] Pt
         {
-            get { return calcpt; }
-            set { calcpt = value; }
+            get { return pt; }
+            set { pt = value; }
         }
 
-        private double calcphct;
+        private double iphct;
 
         public double IPWHCt
         {
-            get { return calcphct; }
-            set { calcphct = value; }
+            get { return iphct; }
+            set { iphct = value; }
         }
 
-        private double calciohct;
+        private double iohct;
 
         public double IPOHCt
         {
-            get { return calciohct; }
-            set { calciohct = value; }
+            get { return iohct; }
+            set { iohct = value; }
         }
 
-        private double calcit3s;
+        private double iThdt;
 
         public double Ithdt
         {
-            get { return calcit3s; }
-            set { calcit3s = value; }
+            get { return iThdt; }
+            set { iThdt = value; }
         }
 
-        private double[] calcIth3Sg;
+        private double[] iHarmGt;
 
         public double[] IHarmGt
         {
-            get { return calcIth3Sg; }
-            set { calcIth3Sg = value; }
+            get { return iHarmGt; }
+            set { iHarmGt = value; }
         }
 
-        private double[] calcIth3Ssg;
+        private double[] iHarmSGt;
 
         public double[] IHarmSGt
         {
-            get { return calcIth3Ssg; }
-            set { calcIth3Ssg = value; }
+            get { return iHarmSGt; }
+            set { iHarmSGt = value; }
         }
 
-        private double calcit3sg;
+        private double iThdgt;
 
         public double Ithdgt
         {
-            get { return calcit3sg; }
-            set { calcit3sg = value; }
+            get { return iThdgt; }
+            set { iThdgt = value; }
         }
 
-        private double calcit3ssg;
+        private double iThdsgt;
 
         public double Ithdsgt
         {
-            get { return calcit3ssg; }
-            set { calcit3ssg = value; }
+            get { return iThdsgt; }
+            set { iThdsgt = value; }
         }
 
-        private double[] calcu3s;
+        private double[] ut3s;
 
         public double[] Ut3s
         {
-            get { return calcu3s; }
-            set { calcu3s = value; }
+            get { return ut3s; }
+            set { ut3s = value; }
         }
 
-        private double calcut3s;
+        private double uThdt3s;
 
         public double Uthdt3s
         {
-            get { return calcut3s; }
-            set { calcut3s = value; }
+            get { return uThdt3s; }
+            set { uThdt3s = value; }
         }
 
-        private double[] calcUth3Sg;
+        private double[] uHarmGt3s;
 
         public double[] UHarmGt3s
         {
-            get { return calcUth3Sg; }
-            set { calcUth3Sg = value; }
+            get { return uHarmGt3s; }
+            set { uHarmGt3s = value; }
         }
 
-        private double[] calcUth3Ssg;
+        private double[] uHarmSGt3s;
 
         public double[] UHarmSGt3s
         {
-            get { return calcUth3Ssg; }
-            set { calcUth3Ssg = value; }
+            get { return uHarmSGt3s; }
+            set { uHarmSGt3s = value; }
         }
 
-        private double calcut3sg;
+        private double uThdgt3s;
 
         public double UThdgt3s
         {
-            get { return calcut3sg; }
-            set { calcut3sg = value; }
+            get { return uThdgt3s; }
+            set { uThdgt3s = value; }
         }
 
-        private double calcut3ssg;
+        private double uThdsgt3s;
 
         public double UThdsgt3s
         {
-            get { return calcut3ssg; }
-            set { calcut3ssg = value; }
+            get { return uThdsgt3s; }
+            set { uThdsgt3s = value; }
         }
 
         private HarmonicHdfCalcMode thdFunc;
@@ -388,8 +388,8 @@ namespace MelviRix.Power.Math
             RatedU = ratedU;
             RatedI = ratedI;
             RatedP = ratedP;
-            this.ufreq = 0f / 0f;
-            this.ifreq = 0f / 0f;
+            this.ufreq = double.NaN;
+            this.ifreq = double.NaN;
             this.u = new double[times];
             this.i = new double[times];
             this.harmonicTimeNum = times;
@@ -401,32 +401,32 @@ namespace MelviRix.Power.Math
             this.ir = new double[times];
             this.ii = new double[times];
             this.p = new double[times];
-            this.sfnd = 0f / 0f;
-            this.qfnd = 0f / 0f;
-            this.uThd = 0f / 0f;
-            this.iThd = 0f / 0f;
-            this.uThdg = 0f / 0f;
-            this.iThdg = 0f / 0f;
-            this.uThds = 0f / 0f;
-            this.iThds = 0f / 0f;
-            this.calcut3s = 0f / 0f;
-            this.calcut3sg = 0f / 0f;
-            this.calcut3ssg = 0f / 0f;
-            this.calcit3s = 0f / 0f;
-            this.calcit3sg = 0f / 0f;
-            this.calcit3ssg = 0f / 0f;
+            this.sfnd = double.NaN;
+            this.qfnd = double.NaN;
+            this.uThd = double.NaN;
+            this.iThd = double.NaN;
+            this.uThdg = double.NaN;
+            this.iThdg = double.NaN;
+            this.uThds = double.NaN;
+            this.iThds = double.NaN;
+            this.uThdt3s = double.NaN;
+            this.uThdgt3s = double.NaN;
+            this.uThdsgt3s = double.NaN;
+            this.iThdt = double.NaN;
+            this.iThdgt = double.NaN;
+            this.iThdsgt = double.NaN;
             for (int loop = 0; loop < times; loop++)
             {
-                this.u[loop] = 0f / 0f;
-                this.i[loop] = 0f / 0f;
-                this.phiU[loop] = 0f / 0f;
-                this.phiI[loop] = 0f / 0f;
-                this.phi[loop] = 0f / 0f;
-                this.ur[loop] = 0f / 0f;
-                this.ui[loop] = 0f / 0f;
-                this.ir[loop] = 0f / 0f;
-                this.ii[loop] = 0f / 0f;
-                this.p[loop] = 0f / 0f;
+                this.u[loop] = double.NaN;
+                this.i[loop] = double.NaN;
+                this.phiU[loop] = double.NaN;
+                this.phiI[loop] = double.NaN;
+                this.phi[loop] = double.NaN;
+                this.ur[loop] = double.NaN;
+                this.ui[loop] = double.NaN;
+                this.ir[loop] = double.NaN;
+                this.ii[loop] = double.NaN;
+                this.p[loop] = double.NaN;
             }
             this.isIecMode = isIecMode;
             if (isIecMode)
@@ -435,32 +435,32 @@ namespace MelviRix.Power.Math
                 this.iGroup = new double[times];
                 this.usubGroup = new double[times];
                 this.isubGroup = new double[times];
-                this.iphc = 0f / 0f;
-                this.iohc = 0f / 0f;
-                this.iphcg = 0f / 0f;
-                this.iphcs = 0f / 0f;
-                this.calcit = new double[times];
-                this.calcIth3Sg = new double[times];
-                this.calcIth3Ssg = new double[times];
-                this.calcphct = 0f / 0f;
-                this.calciohct = 0f / 0f;
-                this.calcu3s = new double[times];
-                this.calcpt = new double[times];
-                this.calcUth3Sg = new double[times];
-                this.calcUth3Ssg = new double[times];
+                this.iphc = double.NaN;
+                this.iohc = double.NaN;
+                this.iphcg = double.NaN;
+                this.iphcs = double.NaN;
+                this.it = new double[times];
+                this.iHarmGt = new double[times];
+                this.iHarmSGt = new double[times];
+                this.iphct = double.NaN;
+                this.iohct = double.NaN;
+                this.ut3s = new double[times];
+                this.pt = new double[times];
+                this.uHarmGt3s = new double[times];
+                this.uHarmSGt3s = new double[times];
                 for (int loop = 0; loop < times; loop++)
                 {
-                    this.uGroup[loop] = 0f / 0f;
-                    this.iGroup[loop] = 0f / 0f;
-                    this.usubGroup[loop] = 0f / 0f;
-                    this.isubGroup[loop] = 0f / 0f;
-                    this.calcit[loop] = 0f / 0f;
-                    this.calcIth3Sg[loop] = 0f / 0f;
-                    this.calcIth3Ssg[loop] = 0f / 0f;
-                    this.calcu3s[loop] = 0f / 0f;
-                    this.calcpt[loop] = 0f / 0f;
-                    this.calcUth3Sg[loop] = 0f / 0f;
-                    this.calcUth3Ssg[loop] = 0f / 0f;
+                    this.uGroup[loop] = double.NaN;
+                    this.iGroup[loop] = double.NaN;
+                    this.usubGroup[loop] = double.NaN;
+                    this.isubGroup[loop] = double.NaN;
+                    this.it[loop] = double.NaN;
+                    this.iHarmGt[loop] = double.NaN;
+                    this.iHarmSGt[loop] = double.NaN;
+                    this.ut3s[loop] = double.NaN;
+                    this.pt[loop] = double.NaN;
+                    this.uHarmGt3s[loop] = double.NaN;
+                    this.uHarmSGt3s[loop] = double.NaN;
                 }
             }
         }
@@ -671,25 +671,25 @@ namespace MelviRix.Power.Math
             if (isCalc)
             {
                 TagDataHelper.MakeDataBuffer(provider, this.uThd, buffer, ref index, ref tagIndex, statusU);
-                TagDataHelper.MakeDataBuffer(provider, this.calcut3s, buffer, ref index, ref tagIndex, statusU);
+                TagDataHelper.MakeDataBuffer(provider, this.uThdt3s, buffer, ref index, ref tagIndex, statusU);
                 TagDataHelper.MakeDataBuffer(provider, this.iThd, buffer, ref index, ref tagIndex, statusI);
-                TagDataHelper.MakeDataBuffer(provider, this.calcit3s, buffer, ref index, ref tagIndex, statusI);
+                TagDataHelper.MakeDataBuffer(provider, this.iThdt, buffer, ref index, ref tagIndex, statusI);
                 if (isIecMode)
                 {
                     TagDataHelper.MakeDataBuffer(provider, this.uThdg, buffer, ref index, ref tagIndex, statusU);
-                    TagDataHelper.MakeDataBuffer(provider, this.calcut3sg, buffer, ref index, ref tagIndex, statusU);
+                    TagDataHelper.MakeDataBuffer(provider, this.uThdgt3s, buffer, ref index, ref tagIndex, statusU);
                     TagDataHelper.MakeDataBuffer(provider, this.iThdg, buffer, ref index, ref tagIndex, statusI);
-                    TagDataHelper.MakeDataBuffer(provider, this.calcit3sg, buffer, ref index, ref tagIndex, statusI);
+                    TagDataHelper.MakeDataBuffer(provider, this.iThdgt, buffer, ref index, ref tagIndex, statusI);
                     TagDataHelper.MakeDataBuffer(provider, this.uThds, buffer, ref index, ref tagIndex, statusU);
-                    TagDataHelper.MakeDataBuffer(provider, this.calcut3ssg, buffer, ref index, ref tagIndex, statusU);
+                    TagDataHelper.MakeDataBuffer(provider, this.uThdsgt3s, buffer, ref index, ref tagIndex, statusU);
                     TagDataHelper.MakeDataBuffer(provider, this.iThds, buffer, ref index, ref tagIndex, statusI);
-                    TagDataHelper.MakeDataBuffer(provider, this.calcit3ssg, buffer, ref index, ref tagIndex, statusI);
+                    TagDataHelper.MakeDataBuffer(provider, this.iThdsgt, buffer, ref index, ref tagIndex, statusI);
                     TagDataHelper.MakeDataBuffer(provider, this.iphc, buffer, ref index, ref tagIndex, statusI);
-                    TagDataHelper.MakeDataBuffer(provider, this.calcphct, buffer, ref index, ref tagIndex, statusI);
+                    TagDataHelper.MakeDataBuffer(provider, this.iphct, buffer, ref index, ref tagIndex, statusI);
                     TagDataHelper.MakeDataBuffer(provider, this.iphcg, buffer, ref index, ref tagIndex, statusI);
                     TagDataHelper.MakeDataBuffer(provider, this.iphcs, buffer, ref index, ref tagIndex, statusI);
                     TagDataHelper.MakeDataBuffer(provider, this.iohc, buffer, ref index, ref tagIndex, statusI);
-                    TagDataHelper.MakeDataBuffer(provider, this.calciohct, buffer, ref index, ref tagIndex, statusI);
+                    TagDataHelper.MakeDataBuffer(provider, this.iohct, buffer, ref index, ref tagIndex, statusI);
                 }
                 utotal = 0.0;
                 for (int loop = 0; loop < this.harmonicTimeNum; loop++)
@@ -725,7 +725,7 @@ namespace MelviRix.Power.Math
                     }
                     for (int loop = 0; loop < this.harmonicTimeNum; loop++)
                     {
-                        TagDataHelper.MakeDataBuffer(provider, this.calcUth3Sg[loop], buffer, ref index, ref tagIndex, statusU);
+                        TagDataHelper.MakeDataBuffer(provider, this.uHarmGt3s[loop], buffer, ref index, ref tagIndex, statusU);
                     }
                     for (int loop = 0; loop < this.harmonicTimeNum; loop++)
                     {
@@ -733,7 +733,7 @@ namespace MelviRix.Power.Math
                     }
                     for (int loop = 0; loop < this.harmonicTimeNum; loop++)
                     {
-                        TagDataHelper.MakeDataBuffer(provider, this.calcIth3Sg[loop], buffer, ref index, ref tagIndex, statusI);
+                        TagDataHelper.MakeDataBuffer(provider, this.iHarmGt[loop], buffer, ref index, ref tagIndex, statusI);
                     }
                     for (int loop = 0; loop < this.harmonicTimeNum; loop++)
                     {
@@ -741,7 +741,7 @@ namespace MelviRix.Power.Math
                     }
                     for (int loop = 0; loop < this.harmonicTimeNum; loop++)
                     {
-                        TagDataHelper.MakeDataBuffer(provider, this.calcUth3Ssg[loop], buffer, ref index, ref tagIndex, statusU);
+                        TagDataHelper.MakeDataBuffer(provider, this.uHarmSGt3s[loop], buffer, ref index, ref tagIndex, statusU);
                     }
                     for (int loop = 0; loop < this.harmonicTimeNum; loop++)
                     {
@@ -749,27 +749,27 @@ namespace MelviRix.Power.Math
                     }
                     for (int loop = 0; loop < this.harmonicTimeNum; loop++)
                     {
-                        TagDataHelper.MakeDataBuffer(provider, this.calcIth3Ssg[loop], buffer, ref index, ref tagIndex, statusI);
+                        TagDataHelper.MakeDataBuffer(provider, this.iHarmSGt[loop], buffer, ref index, ref tagIndex, statusI);
                     }
                     utotalt = 0.0;
                     for (int loop = 0; loop < this.harmonicTimeNum; loop++)
                     {
-                        TagDataHelper.MakeDataBuffer(provider, this.calcu3s[loop], buffer, ref index, ref tagIndex, statusU);
-                        utotalt += this.calcu3s[loop] * this.calcu3s[loop];
+                        TagDataHelper.MakeDataBuffer(provider, this.ut3s[loop], buffer, ref index, ref tagIndex, statusU);
+                        utotalt += this.ut3s[loop] * this.ut3s[loop];
                     }
                     utotalt = System.Math.Sqrt(utotalt);
                     itotalt = 0.0;
                     for (int loop = 0; loop < this.harmonicTimeNum; loop++)
                     {
-                        TagDataHelper.MakeDataBuffer(provider, this.calcit[loop], buffer, ref index, ref tagIndex, statusI);
-                        itotalt += this.calcit[loop] * this.calcit[loop];
+                        TagDataHelper.MakeDataBuffer(provider, this.it[loop], buffer, ref index, ref tagIndex, statusI);
+                        itotalt += this.it[loop] * this.it[loop];
                     }
                     itotalt = System.Math.Sqrt(itotalt);
                     ptotalt = 0.0;
                     for (int loop = 0; loop < this.harmonicTimeNum; loop++)
                     {
-                        TagDataHelper.MakeDataBuffer(provider, this.calcpt[loop], buffer, ref index, ref tagIndex, statusWS);
-                        ptotalt += this.calcpt[loop];
+                        TagDataHelper.MakeDataBuffer(provider, this.pt[loop], buffer, ref index, ref tagIndex, statusWS);
+                        ptotalt += this.pt[loop];
                     }
                 }
                 TagDataHelper.MakeDataBuffer(provider, this.u[0], buffer, ref index, ref tagIndex, statusU);
@@ -777,12 +777,12 @@ namespace MelviRix.Power.Math
                 TagDataHelper.MakeDataBuffer(provider, this.p[0], buffer, ref index, ref tagIndex, statusWS);
                 if (isIecMode)
                 {
-                    TagDataHelper.MakeDataBuffer(provider, this.calcu3s[0], buffer, ref index, ref tagIndex, statusU);
-                    TagDataHelper.MakeDataBuffer(provider, this.calcit[0], buffer, ref index, ref tagIndex, statusI);
-                    TagDataHelper.MakeDataBuffer(provider, this.calcpt[0], buffer, ref index, ref tagIndex, statusWS);
+                    TagDataHelper.MakeDataBuffer(provider, this.ut3s[0], buffer, ref index, ref tagIndex, statusU);
+                    TagDataHelper.MakeDataBuffer(provider, this.it[0], buffer, ref index, ref tagIndex, statusI);
+                    TagDataHelper.MakeDataBuffer(provider, this.pt[0], buffer, ref index, ref tagIndex, statusWS);
                 }
                 double pf = this.p[0] / this.sfnd;
-                double phi = System.Math.Acos(pf) * 180.0 / 3.1415926535897931;
+                double phi = System.Math.Acos(pf) * 180.0 / System.Math.PI;
                 if (phi > 180.0)
                 {
                     phi -= 360.0;
@@ -806,97 +806,97 @@ namespace MelviRix.Power.Math
                     TagDataHelper.MakeDataBuffer(provider, itotalt, buffer, ref index, ref tagIndex, statusI);
                     TagDataHelper.MakeDataBuffer(provider, ptotalt, buffer, ref index, ref tagIndex, statusWS);
                 }
-                double undu = double.NaN;
-                double undi = double.NaN;
-                double undut3s = double.NaN;
-                double undit3s = double.NaN;
-                if (this.ThdFunc == HarmonicHdfCalcMode.IeFnd)
+                double uRef = double.NaN;
+                double iRef = double.NaN;
+                double uRefT3s = double.NaN;
+                double iRefT3s = double.NaN;
+                if (this.ThdFunc == HarmonicHdfCalcMode.Fundamental)
                 {
-                    undu = this.u[0];
-                    undi = this.i[0];
+                    uRef = this.u[0];
+                    iRef = this.i[0];
                     if (isIecMode)
                     {
-                        undut3s = this.calcu3s[0];
-                        undit3s = this.calcit[0];
+                        uRefT3s = this.ut3s[0];
+                        iRefT3s = this.it[0];
                     }
                 }
-                else if (this.ThdFunc == HarmonicHdfCalcMode.IeOveral)
+                else if (this.ThdFunc == HarmonicHdfCalcMode.Total)
                 {
-                    undu = utotal;
-                    undi = itotal;
+                    uRef = utotal;
+                    iRef = itotal;
                     if (isIecMode)
                     {
-                        undut3s = utotalt;
-                        undit3s = itotalt;
+                        uRefT3s = utotalt;
+                        iRefT3s = itotalt;
                     }
-                }else if (this.ThdFunc == HarmonicHdfCalcMode.IeRange)
+                }else if (this.ThdFunc == HarmonicHdfCalcMode.Rated)
                 {
-                    undu = this.RatedU;
-                    undi = this.RatedI;
+                    uRef = this.RatedU;
+                    iRef = this.RatedI;
                     if (isIecMode)
                     {
-                        undut3s = this.RatedU;
-                        undit3s = this.RatedI;
+                        uRefT3s = this.RatedU;
+                        iRefT3s = this.RatedI;
                     }
                 }
 
-                TagDataHelper.MakeDataBuffer(provider, ((100.0 * this.u[0]) / undu), buffer, ref index, ref tagIndex, statusU);
-                TagDataHelper.MakeDataBuffer(provider, ((100.0 * this.i[0]) / undi), buffer, ref index, ref tagIndex, statusI);
+                TagDataHelper.MakeDataBuffer(provider, ((100.0 * this.u[0]) / uRef), buffer, ref index, ref tagIndex, statusU);
+                TagDataHelper.MakeDataBuffer(provider, ((100.0 * this.i[0]) / iRef), buffer, ref index, ref tagIndex, statusI);
 
                 if (isIecMode)
                 {
-                    TagDataHelper.MakeDataBuffer(provider, ((100.0 * this.calcu3s[0]) / undut3s), buffer, ref index, ref tagIndex, statusU);
-                    TagDataHelper.MakeDataBuffer(provider, ((100.0 * this.calcit[0]) / undit3s), buffer, ref index, ref tagIndex, statusI);
+                    TagDataHelper.MakeDataBuffer(provider, ((100.0 * this.ut3s[0]) / uRefT3s), buffer, ref index, ref tagIndex, statusU);
+                    TagDataHelper.MakeDataBuffer(provider, ((100.0 * this.it[0]) / iRefT3s), buffer, ref index, ref tagIndex, statusI);
                 }
                 for (int loop = 0; loop < this.harmonicTimeNum; loop++)
                 {
-                    TagDataHelper.MakeDataBuffer(provider, ((100.0 * this.u[loop]) / undu), buffer, ref index, ref tagIndex, statusU);
+                    TagDataHelper.MakeDataBuffer(provider, ((100.0 * this.u[loop]) / uRef), buffer, ref index, ref tagIndex, statusU);
                 }
                 for (int loop = 0; loop < this.harmonicTimeNum; loop++)
                 {
-                    TagDataHelper.MakeDataBuffer(provider, ((100.0 * this.i[loop]) / undi), buffer, ref index, ref tagIndex, statusI);
+                    TagDataHelper.MakeDataBuffer(provider, ((100.0 * this.i[loop]) / iRef), buffer, ref index, ref tagIndex, statusI);
                 }
                 if (isIecMode)
                 {
                     for (int loop = 0; loop < this.harmonicTimeNum; loop++)
                     {
-                        TagDataHelper.MakeDataBuffer(provider, ((100.0 * this.calcu3s[loop]) / undut3s), buffer, ref index, ref tagIndex, statusU);
+                        TagDataHelper.MakeDataBuffer(provider, ((100.0 * this.ut3s[loop]) / uRefT3s), buffer, ref index, ref tagIndex, statusU);
                     }
                     for (int loop = 0; loop < this.harmonicTimeNum; loop++)
                     {
-                        TagDataHelper.MakeDataBuffer(provider, ((100.0 * this.calcit[loop]) / undit3s), buffer, ref index, ref tagIndex, statusI);
+                        TagDataHelper.MakeDataBuffer(provider, ((100.0 * this.it[loop]) / iRefT3s), buffer, ref index, ref tagIndex, statusI);
                     }
                     for (int loop = 0; loop < this.harmonicTimeNum; loop++)
                     {
-                        TagDataHelper.MakeDataBuffer(provider, ((100.0 * this.uGroup[loop]) / undu), buffer, ref index, ref tagIndex, statusU);
+                        TagDataHelper.MakeDataBuffer(provider, ((100.0 * this.uGroup[loop]) / uRef), buffer, ref index, ref tagIndex, statusU);
                     }
                     for (int loop = 0; loop < this.harmonicTimeNum; loop++)
                     {
-                        TagDataHelper.MakeDataBuffer(provider, ((100.0 * this.calcUth3Sg[loop]) / undut3s), buffer, ref index, ref tagIndex, statusU);
+                        TagDataHelper.MakeDataBuffer(provider, ((100.0 * this.uHarmGt3s[loop]) / uRefT3s), buffer, ref index, ref tagIndex, statusU);
                     }
                     for (int loop = 0; loop < this.harmonicTimeNum; loop++)
                     {
-                        TagDataHelper.MakeDataBuffer(provider, ((100.0 * this.iGroup[loop]) / undi), buffer, ref index, ref tagIndex, statusI);
+                        TagDataHelper.MakeDataBuffer(provider, ((100.0 * this.iGroup[loop]) / iRef), buffer, ref index, ref tagIndex, statusI);
                     }
                     for (int loop = 0; loop < this.harmonicTimeNum; loop++)
                     {
-                        TagDataHelper.MakeDataBuffer(provider, ((100.0 * this.calcIth3Sg[loop]) / undit3s), buffer, ref index, ref tagIndex, statusI);
+                        TagDataHelper.MakeDataBuffer(provider, ((100.0 * this.iHarmGt[loop]) / iRefT3s), buffer, ref index, ref tagIndex, statusI);
                     }
                     for (int loop = 0; loop < this.harmonicTimeNum; loop++)
                     {
-                        TagDataHelper.MakeDataBuffer(provider, ((100.0 * this.usubGroup[loop]) / undu), buffer, ref index, ref tagIndex, statusU);
+                        TagDataHelper.MakeDataBuffer(provider, ((100.0 * this.usubGroup[loop]) / uRef), buffer, ref index, ref tagIndex, statusU);
                     }
                     for (int loop = 0; loop < this.harmonicTimeNum; loop++)
                     {
-                        TagDataHelper.MakeDataBuffer(provider, ((100.0 * this.calcUth3Ssg[loop]) / undut3s), buffer, ref index, ref tagIndex, statusU);
+                        TagDataHelper.MakeDataBuffer(provider, ((100.0 * this.uHarmSGt3s[loop]) / uRefT3s), buffer, ref index, ref tagIndex, statusU);
                     }
                     for (int loop = 0; loop < this.harmonicTimeNum; loop++)
                     {
-                        TagDataHelper.MakeDataBuffer(provider, ((100.0 * this.isubGroup[loop]) / undi), buffer, ref index, ref tagIndex, statusI);
+                        TagDataHelper.MakeDataBuffer(provider, ((100.0 * this.isubGroup[loop]) / iRef), buffer, ref index, ref tagIndex, statusI);
                     }
                     for (int loop = 0; loop < this.harmonicTimeNum; loop++)
                     {
-                        TagDataHelper.MakeDataBuffer(provider, ((100.0 * this.calcIth3Ssg[loop]) / undit3s), buffer, ref index, ref tagIndex, statusI);
+                        TagDataHelper.MakeDataBuffer(provider, ((100.0 * this.iHarmSGt[loop]) / iRefT3s), buffer, ref index, ref tagIndex, statusI);
                     }
                     TagDataHelper.MakeDataBuffer(provider, PowerAnalyzer.CalcPhase(this.phiI[4], (this.phiU[0] * 5.0) % 360.0), buffer, ref index, ref tagIndex, DataStatus.Normal);
                     return;
@@ -909,8 +909,8 @@ namespace MelviRix.Power.Math
             TagDataHelper.MakeDataBuffer(provider, this.i[0], buffer, ref index, ref tagIndex, statusI);
             if (isIecMode)
             {
-                TagDataHelper.MakeDataBuffer(provider, this.calcu3s[0], buffer, ref index, ref tagIndex, statusU);
-                TagDataHelper.MakeDataBuffer(provider, this.calcit[0], buffer, ref index, ref tagIndex, statusI);
+                TagDataHelper.MakeDataBuffer(provider, this.ut3s[0], buffer, ref index, ref tagIndex, statusU);
+                TagDataHelper.MakeDataBuffer(provider, this.it[0], buffer, ref index, ref tagIndex, statusI);
                 return;
             }
         }
