@@ -41,7 +41,7 @@ namespace MelviRix.Power.Math
 
         public List<TagInfo> MakeTags()
         {
-            int rtn = 0;
+            int tagIndex = 0;
             List<TagInfo> tags = new List<TagInfo>();
 
             for (int elementNo = 0; elementNo < this.systemElement.ElementData.Count; elementNo++)
@@ -52,7 +52,7 @@ namespace MelviRix.Power.Math
                 {
                     if (this.HFHarmonics[elementNo] != null)
                     {
-                        tags.AddRange(this.HFHarmonics[elementNo].MakeTags(elementNo + 1, element, ref rtn));
+                        tags.AddRange(this.HFHarmonics[elementNo].MakeTags(elementNo + 1, element, ref tagIndex));
                     }
                 }
             }
@@ -63,7 +63,7 @@ namespace MelviRix.Power.Math
 
         public void MakeData(byte[] buffer)
         {
-            int rtn = 0;
+            int dataIndex = 0;
 
             for (int elementNo = 0; elementNo < this.systemElement.ElementData.Count; elementNo++)
             {
@@ -73,7 +73,7 @@ namespace MelviRix.Power.Math
                     {
                         if (this.HFHarmonics[elementNo].UHF != null)
                         {
-                            HFHarmonics[elementNo].MakeData(buffer, ref rtn);
+                            HFHarmonics[elementNo].MakeData(buffer, ref dataIndex);
                         }
                     }
                 }

@@ -41,12 +41,12 @@ namespace MelviRix.Power.Math
         public bool Setup(AnalyzeParam param,
                           SystemElement system,
                           List<ProjectElementSetting> elementSetting,
-                          MonitorSetModel mointorSet)
+                          MonitorSetModel monitorSet)
         {
             this.param = param;
             this.system = system;
             this.elements = elementSetting;
-            this.monitorSet = mointorSet;
+            this.monitorSet = monitorSet;
 
             this.isInitFreqAndVols = false;
             int returnCode = PQAnalyzerProxy.harmonic_Init(MelviRix.Power.Base.CommonFunc.GetUnixTime(CommonParams.IPQCreatedDate));
@@ -178,7 +178,6 @@ namespace MelviRix.Power.Math
             var uobj = (dynamic)tasks[0].Result;
             tasks[0].Dispose();
             var iobj = (dynamic)tasks[1].Result;
-            tasks[0].Dispose();
             tasks[1].Dispose();
 
             //Update
@@ -221,7 +220,7 @@ namespace MelviRix.Power.Math
                 
                 DATA_ATTR_C param_c = new DATA_ATTR_C()
                 {
-                    samp_rate = 100000u,
+                    samp_rate = CommonDevParams.IECHighFreqSampleRate,
                     fd_frq_max = (UInt32)(freq * 1.4),
                     fd_dev_lmt = (uint)this.param.HarmonicDevLimit,
                     harmonic_cal_width = (uint)this.param.HarmonicCalcWidth,

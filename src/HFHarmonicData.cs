@@ -163,21 +163,21 @@ namespace MelviRix.Power.Math
             double ifnd   = double.NaN;
             double ufndt  = double.NaN;
             double ifndt  = double.NaN;
-            if (ThdFunc == HarmonicHdfCalcMode.WrtPercent)
+            if (ThdFunc == HarmonicHdfCalcMode.Fundamental)
             {//基波
                 ufnd = Ufnd;
                 ifnd = Ifnd;
                 ufndt = Ufndt;
                 ifndt = Ifndt;
             }
-            else if( ThdFunc == HarmonicHdfCalcMode.WrtAmplitude )
+            else if( ThdFunc == HarmonicHdfCalcMode.Total )
             {//总
                 ufnd = UTotal;
                 ifnd = ITotal;
                 ufndt = UTotalt;
                 ifndt = ITotalt;
             }
-            else if( ThdFunc == HarmonicHdfCalcMode.WrtFundamental )
+            else if( ThdFunc == HarmonicHdfCalcMode.Rated )
             {//额定值
                 ufnd = RatedU;
                 ifnd = RatedI;
