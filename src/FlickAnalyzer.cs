@@ -13,10 +13,10 @@ namespace MelviRix.Power.Math
 	{
 		private static object lockObject = new object();
 
-		private MelviRix.Power.Base.AnalyzeParam param;
-		private MelviRix.Power.Base.SystemElement system;
+		private AnalyzeParam param;
+		private SystemElement system;
 		private List<ProjectElementSetting> elements;
-		private MelviRix.Power.Base.MonitorSetModel monitorSet;
+		private MonitorSetModel monitorSet;
 
 		private List<Flicker> flickAnalyzers;
 		private List<Switcher> switchAnalyzers;
@@ -27,7 +27,7 @@ namespace MelviRix.Power.Math
 		private FilterDataModel filterData = FilterDataModel.Instance;
 		private int freqMode = 50;
 		private int virIndex = -1;
-		private MelviRix.Power.Base.FlickSetDataModel flickSet;
+		private FlickSetDataModel flickSet;
 
 		public Action OnSwitchCalced;
 
@@ -49,17 +49,17 @@ namespace MelviRix.Power.Math
 		}
 
 
-		public bool Setup(MelviRix.Power.Base.AnalyzeParam param,
-			MelviRix.Power.Base.SystemElement system,
-			List<MelviRix.Power.Base.ProjectElementSetting> elementSetting,
-			MelviRix.Power.Base.MonitorSetModel mointorSet,
-			MelviRix.Power.Base.FlickSetDataModel flickset)
+		public bool Setup(AnalyzeParam param,
+			SystemElement system,
+			List<ProjectElementSetting> elementSetting,
+			MonitorSetModel monitorSet,
+			FlickSetDataModel flickset)
 		{
 			this.flickSet = flickset;
 			this.param = param;
 			this.system = system;
 			this.elements = elementSetting;
-			this.monitorSet = mointorSet;
+			this.monitorSet = monitorSet;
 
 			this.isInitFreqAndVols = false;
 			this.flickAnalyzers.Clear();
@@ -80,7 +80,7 @@ namespace MelviRix.Power.Math
 		}
 
 
-		public void SetFlikcSet(MelviRix.Power.Base.FlickSetDataModel flickset)
+		public void SetFlikcSet(FlickSetDataModel flickset)
 		{
 			this.flickSet = flickset;
 		}
@@ -337,7 +337,7 @@ namespace MelviRix.Power.Math
 		/// <param name="dataNum"></param>
 		/// <param name="analyzedTimes"></param>
 		/// <returns></returns>
-		public void AnalyzeData(MelviRix.Power.Base.FilterDataModel filterData,
+		public void AnalyzeData(FilterDataModel filterData,
 			long startNo,
 			int dataNum,
 			long analyzedTimes,
@@ -422,15 +422,15 @@ namespace MelviRix.Power.Math
 #endif
 						if (this.switchAnalyzers[i] != null)
 						{
-							double tmp_Kfmax = 0;
-							double tmp_Kfmin = 0;
+							double pinstMax = 0;
+							double finstU = 0;
 							double kf = 0;
 							double ku = 0;
 							double c = 0;
-							double tmp_Out6 = 0;
-							double tmp_Out7 = 0;
+							double flongU = 0;
+							double fdc = 0;
 							double fdmax = 0;
-							double tmp_Out9 = 0;
+							double ftdt33 = 0;
 
 							int iTagNum = 230;
 							if (this.param.VolType == 0)
@@ -449,12 +449,12 @@ namespace MelviRix.Power.Math
 								out kf,
 								out ku,
 								out c,
-								out tmp_Kfmax,
-								out tmp_Kfmin,
-								out tmp_Out6,
-								out tmp_Out7,
+								out pinstMax,
+								out finstU,
+								out flongU,
+								out fdc,
 								out fdmax,
-								out tmp_Out9,
+								out ftdt33,
 								out pinstList,
 								out bool elementFlickUpdated,
 								out bool elementSwitchUpdate
@@ -492,7 +492,7 @@ namespace MelviRix.Power.Math
 		/// <param name="filterData"></param>
 		/// <param name="data"></param>
 		/// <returns></returns>
-		private FlickAnalyzeData CalcFlick(long startDataNo, int dataNum, FlickAnalyzeData data, MelviRix.Power.Base.FilterDataModel filterData, out bool pinstUpdated, out bool flickUpdated)
+		private FlickAnalyzeData CalcFlick(long startDataNo, int dataNum, FlickAnalyzeData data, FilterDataModel filterData, out bool pinstUpdated, out bool flickUpdated)
 		{
 			pinstUpdated = false;
 			flickUpdated = false;

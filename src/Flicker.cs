@@ -152,9 +152,9 @@ namespace MelviRix.Power.Math
 
         double tmpTimes, tmpSteady, tmpDc, firstDc, tmpDmax, tmpTimes33, maxTimes33;
 
-        List<double> rFLIst = new List<double>();
+        List<double> rFreqList = new List<double>();
 
-        List<double> rLIst = new List<double>();
+        List<double> rList = new List<double>();
 
         double cutOff;
 
@@ -360,7 +360,7 @@ namespace MelviRix.Power.Math
                             FlickerTimerTickEvent();
                         }
 
-                        CalcDParaOnTime(vol, freq, DParamBuffer, freqFlickBuffer, ref rFLIst, ref rLIst, ref isSteady, ref tmpRms, ref tmpTimes, ref tmpSteady, ref tmpDc, ref firstDc, ref tmpDmax, ref tmpTimes33, ref maxTimes33);
+                        CalcDParaOnTime(vol, freq, DParamBuffer, freqFlickBuffer, ref rFreqList, ref rList, ref isSteady, ref tmpRms, ref tmpTimes, ref tmpSteady, ref tmpDc, ref firstDc, ref tmpDmax, ref tmpTimes33, ref maxTimes33);
 
                         ///P0输出处理
                         #region p0计算

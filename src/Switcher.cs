@@ -18,7 +18,7 @@ namespace MelviRix.Power.Math
         private int dataNumPerCyc;
         private int flickDataLength;
         private int calcedDataNum;
-        private MelviRix.Power.Base.SwitchStatus status;
+        private SwitchStatus status;
         private bool needCalc;
         private bool firstCalc;
         private double preInstFlickValue;
@@ -33,8 +33,8 @@ namespace MelviRix.Power.Math
         private int stepNum;
         private const int baseSampleRate = 10000;
         private int sampleRate;
-        private MelviRix.Power.Base.FlickSetDataModel flickSet;
-        private MelviRix.LibPQAnalyzerProxy.SFilterParam sParam;
+        private FlickSetDataModel flickSet;
+        private SFilterParam sParam;
         private double cutOff;
         private bool isSteady;
         private bool isFirstZero;
@@ -49,14 +49,14 @@ namespace MelviRix.Power.Math
         private double ratedU = 220.0;
         private int tp = 60;
         private bool canCalcFlick = true;
-        private MelviRix.Power.Base.FilterDataModel filterData = MelviRix.Power.Base.FilterDataModel.Instance;
+        private FilterDataModel filterData = FilterDataModel.Instance;
         private double tmax = double.NaN;
         private double dmin = double.NaN;
         private List<double> tmpRms = new List<double>();
         private double maxRms = double.NaN;
         private double minRms = double.NaN;
-        private List<double> rFLIst = new List<double>();
-        private List<double> rLIst = new List<double>();
+        private List<double> rFreqList = new List<double>();
+        private List<double> rList = new List<double>();
 
         public Switcher()
         {
@@ -73,12 +73,12 @@ namespace MelviRix.Power.Math
             this.preKf = double.NaN;
             this.preKu = double.NaN;
             this.preCf = double.NaN;
-            this.sParam = new MelviRix.LibPQAnalyzerProxy.SFilterParam();
-            this.status = MelviRix.Power.Base.SwitchStatus.none;
+            this.sParam = new SFilterParam();
+            this.status = SwitchStatus.none;
             this.needCalc = false;
         }
 
-        public void Setup(MelviRix.Power.Base.FilterDataModel filterData, MelviRix.Power.Base.FlickSetDataModel flickSet, int freq = 0, int vol = 1
+        public void Setup(FilterDataModel filterData, FlickSetDataModel flickSet, int freq = 0, int vol = 1
             , bool isVirtual = false, int virtualIndex = -1, double ratedU = 220.0, int tp = 60)
         {
             this.isVirtual = isVirtual;
@@ -106,7 +106,7 @@ namespace MelviRix.Power.Math
             }
             this.dataNumOfInit = this.sampleRate * CommonParams.FlickerInitTime;
             this.dataNumPerCyc = this.sampleRate;
-            this.status = MelviRix.Power.Base.SwitchStatus.stop;
+            this.status = SwitchStatus.stop;
             this.needCalc = false;
             this.flickBuffer = new List<double>();
             this.freqFlickBuffer = new List<double>();
@@ -131,12 +131,12 @@ namespace MelviRix.Power.Math
                 this.tmpRms.Add(double.NaN);
         }
 
-        public void SetSwitchTestStatus(MelviRix.Power.Base.SwitchStatus status)
+        public void SetSwitchTestStatus(SwitchStatus status)
         {
             lock (Switcher.lockObject)
             {
                 this.status = status;
-                if (status == MelviRix.Power.Base.SwitchStatus.run)
+                if (status == SwitchStatus.run)
                 {
                     this.needCalc = true;
                     return;
@@ -155,7 +155,7 @@ namespace MelviRix.Power.Math
             bool retVal = false;
             p0p = double.NaN;
             cycPoints = 0;
-            MelviRix.Power.Base.FilterDataModel filterData = MelviRix.Power.Base.FilterDataModel.Instance;
+            FilterDataModel filterData = FilterDataModel.Instance;
             long nowNo = 0;
             List<double> tmpList = new List<double>();
             if (0 <= chNo && chNo < filterData.TagNum)
@@ -475,18 +475,18 @@ namespace MelviRix.Power.Math
             dc = double.NaN;
             dmax = double.NaN;
             pinstList = new List<double>();
-            MelviRix.Power.Base.FilterDataModel filterData = MelviRix.Power.Base.FilterDataModel.Instance;
-            cutOff = filterData.GetCutoff(MelviRix.Power.Base.FilterType.fundWave, chNo);
+            FilterDataModel filterData = FilterDataModel.Instance;
+            cutOff = filterData.GetCutoff(FilterType.fundWave, chNo);
             bool curShowSwitcherData = false;
-            MelviRix.Power.Base.SwitchStatus curStatus = MelviRix.Power.Base.SwitchStatus.none;
+            SwitchStatus curStatus = SwitchStatus.none;
             lock (Switcher.lockObject)
             {
                 curShowSwitcherData = this.needCalc;
                 curStatus = this.status;
             }
-            if (this.firstCalc || curStatus == MelviRix.Power.Base.SwitchStatus.ready
-                || curStatus == MelviRix.Power.Base.SwitchStatus.pause
-                || (curStatus == MelviRix.Power.Base.SwitchStatus.run && !curShowSwitcherData))
+            if (this.firstCalc || curStatus == SwitchStatus.ready
+                || curStatus == SwitchStatus.pause
+                || (curStatus == SwitchStatus.run && !curShowSwitcherData))
             {
                 if(this.canCalcFlick)
                 {
@@ -509,7 +509,7 @@ namespace MelviRix.Power.Math
                     }
                 }
             }
-            else if(this.canCalcFlick && (curStatus == MelviRix.Power.Base.SwitchStatus.start || curShowSwitcherData))
+            else if(this.canCalcFlick && (curStatus == SwitchStatus.start || curShowSwitcherData))
             {
                 List<double> dataList = new List<double>();
                 List<double> freqDataList = new List<double>();
@@ -536,7 +536,7 @@ namespace MelviRix.Power.Math
 
                 if (calcedDataNum == dataNumPerCyc)
                 {
-                    CalcDParaOnTime(vol, freq, DParamBuffer.ToArray(), freqFlickBuffer.ToArray(), ref rFLIst, ref rLIst, ref isSteady
+                    CalcDParaOnTime(vol, freq, DParamBuffer.ToArray(), freqFlickBuffer.ToArray(), ref rFreqList, ref rList, ref isSteady
                         , ref tmpRms, ref tmpTimes, ref tmpSteady
                         , ref tmpDc, ref firstDc, ref tmpDmax
                         , ref tmpTimes33, ref maxTimes33
