@@ -210,7 +210,7 @@ namespace MelviRix.Power.Math
         public void MakeData(IDataProvider provider, byte[] buffer)
         {
             int dataIndex = 0;
-            int mathMsg = 0;
+            int tagIndex = 0;
 
             for (int i = 0; i < systemElement.ElementData.Count; i++)
             {
@@ -236,16 +236,16 @@ namespace MelviRix.Power.Math
 
                     #endregion
 
-                    Powers[i].MakeData(provider, IsUOverRange[i], IsIOverRange[i], buffer, ref dataIndex, ref mathMsg);
+                    Powers[i].MakeData(provider, IsUOverRange[i], IsIOverRange[i], buffer, ref dataIndex, ref tagIndex);
 
                     if (Harmonics != null && Harmonics[i] != null)
                     {
-                        Harmonics[i].MakeData(provider, functionList.ListHarmonicGroup[i].IsCalcHarm, IsUOverRange[i], IsIOverRange[i], buffer, ref dataIndex, ref mathMsg);
+                        Harmonics[i].MakeData(provider, functionList.ListHarmonicGroup[i].IsCalcHarm, IsUOverRange[i], IsIOverRange[i], buffer, ref dataIndex, ref tagIndex);
                     }
 
                     if (InterHarmonics != null && InterHarmonics[i] != null)
                     {
-                        InterHarmonics[i].MakeData(provider, Harmonics[i], functionList.ListHarmonicGroup[i].IsCalcHarm, isIHF, IsUOverRange[i], IsIOverRange[i], buffer, ref dataIndex, ref mathMsg);
+                        InterHarmonics[i].MakeData(provider, Harmonics[i], functionList.ListHarmonicGroup[i].IsCalcHarm, isIHF, IsUOverRange[i], IsIOverRange[i], buffer, ref dataIndex, ref tagIndex);
                     }
                 }
             }
@@ -264,11 +264,11 @@ namespace MelviRix.Power.Math
                         isIOverRange |= IsIOverRange[k];
                     }
 
-                    SigmaPowers[i].MakeData(provider, sigmaElement.Wiring, isUOverRange, isIOverRange, buffer, ref dataIndex, ref mathMsg);
+                    SigmaPowers[i].MakeData(provider, sigmaElement.Wiring, isUOverRange, isIOverRange, buffer, ref dataIndex, ref tagIndex);
 
                     if (SigmaHarmonics != null && SigmaHarmonics[i] != null)
                     {
-                        SigmaHarmonics[i].MakeSigmaData(provider, sigmaElement.Wiring, isUOverRange, isIOverRange, buffer, ref dataIndex, ref mathMsg);
+                        SigmaHarmonics[i].MakeSigmaData(provider, sigmaElement.Wiring, isUOverRange, isIOverRange, buffer, ref dataIndex, ref tagIndex);
                     }
                 }
             }

@@ -32,7 +32,6 @@ namespace MelviRix.Power.Math
         /// </summary>
         public AutoRangeDataModel()
         {
-            ;
         }
         #endregion
 
@@ -290,7 +289,7 @@ namespace MelviRix.Power.Math
         private bool GetCorrectIRange(RangeType oldRange, List<double> rmsList, List<double> peakList, out RangeType newRange)
         {
             double rangeVal = (int)oldRange / 1000.0;
-            double maxRmsRange = (double)rangeVal / 2.0;
+            double maxRmsRange = rangeVal / 2.0;
             newRange = oldRange;
             bool change = false;
             double maxVal = 0;

@@ -108,9 +108,9 @@ namespace MelviRix.Power.Math
             }
         }
 
-        public void CalcCyclePointsCnt(double range, double[] pll, int sampleRate, bool isDcOff, out int harlf, out int full, ref double freq)
+        public void CalcCyclePointsCnt(double range, double[] pll, int sampleRate, bool isDcOff, out int half, out int full, ref double freq)
         {
-            harlf = 0;
+            half = 0;
             full = 0;
 
             long[] cyclePoints = new long[1000];
@@ -121,14 +121,14 @@ namespace MelviRix.Power.Math
             PQAnalyzerProxy.CalcFreq(false, isDcOff, range, (UInt32)sampleRate, pll, (UInt32)pll.Length, cyclePoints, ref freq, ref cycleCount, ref pllStatus);
             if (cycleCount >= 3 && !double.IsNaN(freq) && freq > 0)
             {
-                harlf = (int)(cyclePoints[cycleCount - 1] - cyclePoints[cycleCount - 2]);
+                half = (int)(cyclePoints[cycleCount - 1] - cyclePoints[cycleCount - 2]);
                 full = (int)(cyclePoints[cycleCount - 1] - cyclePoints[cycleCount - 3]);
             }
             else
             {
                 freq = freq1;
-                full = (int)((double)sampleRate / freq);
-                harlf = full / 2;
+                full = (int)(sampleRate / freq);
+                half = full / 2;
             }
         }
 
@@ -244,23 +244,17 @@ namespace MelviRix.Power.Math
 
         public double CalcPos(double u1, double u2, double u3, double phi1, double phi2, double phi3)
         {
-            double UUij = u1;
+            double phi12 = PowerAnalyzer.CalcPhase(phi1, phi2);
 
-            double UUjk = u2;
+            double phi13 = PowerAnalyzer.CalcPhase(phi1, phi3);
 
-            double UUij_jk = PowerAnalyzer.CalcPhase(phi1, phi2);
+            double real = u1 + u2 * System.Math.Cos((phi12 - 120) * System.Math.PI / 180) + u3 * System.Math.Cos((phi13 - 240) * System.Math.PI / 180);
+            real = real / 3;
 
-            double UUki = u3;
+            double imag = u2 * System.Math.Sin((phi12 - 120) * System.Math.PI / 180) + u3 * System.Math.Sin((phi13 - 240) * System.Math.PI / 180);
+            imag = imag / 3;
 
-            double UUij_ki = PowerAnalyzer.CalcPhase(phi1, phi3);
-
-            double addre1 = UUij + UUjk * System.Math.Cos((UUij_jk - 120) * System.Math.PI / 180) + UUki * System.Math.Cos((UUij_ki - 240) * System.Math.PI / 180);
-            addre1 = addre1 / 3;
-
-            double imam1 = UUjk * System.Math.Sin((UUij_jk - 120) * System.Math.PI / 180) + UUki * System.Math.Sin((UUij_ki - 240) * System.Math.PI / 180);
-            imam1 = imam1 / 3;
-
-            double pos = System.Math.Sqrt(addre1 * addre1 + imam1 * imam1);
+            double pos = System.Math.Sqrt(real * real + imag * imag);
 
             return pos;
         }
