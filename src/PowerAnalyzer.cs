@@ -558,37 +558,35 @@ namespace MelviRix.Power.Math
         /// <returns></returns>
         private ElementDataSourse PrepareCalc(ElementDataSourse data, long startNo, int dataNum, int[] lastMaxFreqs, int elementIndex)
         {
-            int element_no = elementIndex;
-
-            Element element = system.GetElement(element_no);
+            Element element = system.GetElement(elementIndex);
 
             long startpoint = startNo;
 
             int uMaxfreq = 0;
             int iMaxfreq = 0;
 
-            double uDevLimit = elements[element_no].URealRange / 1000.0;
-            double iDevLimit = elements[element_no].IRealRange / 1000.0;
+            double uDevLimit = elements[elementIndex].URealRange / 1000.0;
+            double iDevLimit = elements[elementIndex].IRealRange / 1000.0;
 
-            if (elements[element_no].IsFreqFilterOn)
+            if (elements[elementIndex].IsFreqFilterOn)
             {
-                uMaxfreq = elements[element_no].FreqFilter;
-                iMaxfreq = elements[element_no].FreqFilter;
+                uMaxfreq = elements[elementIndex].FreqFilter;
+                iMaxfreq = elements[elementIndex].FreqFilter;
             }
             else
             {
-                uMaxfreq = lastMaxFreqs[2 * element_no];
-                iMaxfreq = lastMaxFreqs[2 * element_no + 1];
+                uMaxfreq = lastMaxFreqs[2 * elementIndex];
+                iMaxfreq = lastMaxFreqs[2 * elementIndex + 1];
             }
 
             List<double> voltageList = filterData.GetCalcDataList(FilterType.VOLTAGE, element.U_ChIndex, startNo - 5, dataNum + 5);
             List<double> currentList = filterData.GetCalcDataList(FilterType.VOLTAGE, element.I_ChIndex, startNo - 5, dataNum + 5);
 
-            data.UDataSourse.FreqCutoff = filterData.GetCutoff(FilterType.VOLTAGE, element_no * 2);
-            data.IDataSourse.FreqCutoff = filterData.GetCutoff(FilterType.VOLTAGE, element_no * 2 + 1);
+            data.UDataSourse.FreqCutoff = filterData.GetCutoff(FilterType.VOLTAGE, elementIndex * 2);
+            data.IDataSourse.FreqCutoff = filterData.GetCutoff(FilterType.VOLTAGE, elementIndex * 2 + 1);
 
-            data.UDataSourse.CalcFreqIns(elements[element_no].IsFreqDCOff, uDevLimit, uMaxfreq, (int)System.Math.Round(1 / filterData.Interval), voltageList, false);
-            data.IDataSourse.CalcFreqIns(elements[element_no].IsFreqDCOff, iDevLimit, iMaxfreq, (int)System.Math.Round(1 / filterData.Interval), currentList, false);
+            data.UDataSourse.CalcFreqIns(elements[elementIndex].IsFreqDCOff, uDevLimit, uMaxfreq, (int)System.Math.Round(1 / filterData.Interval), voltageList, false);
+            data.IDataSourse.CalcFreqIns(elements[elementIndex].IsFreqDCOff, iDevLimit, iMaxfreq, (int)System.Math.Round(1 / filterData.Interval), currentList, false);
 
             data.UDataSourse.CalcCycleInfo((IECFreqModes)param.IecMode, startpoint - 5, param.IsIECMode, param.AnalyzeInterval, dataNum);
             data.IDataSourse.CalcCycleInfo((IECFreqModes)param.IecMode, startpoint - 5, param.IsIECMode, param.AnalyzeInterval, dataNum);
@@ -681,12 +679,11 @@ namespace MelviRix.Power.Math
             voltageChNoList.Add(e.U_ChIndex);
             currentChNoList.Add(e.I_ChIndex);
 
-            int eleIndex1 = eleIndex;
             int elementX = 1;
             for (int k = 0; k < system.SigmaElementData.Count; k++)
             {
                 SigmaElement sigma = system.GetSigmaElement(k);
-                if (sigma.IsElementValid() && eleIndex1 == sigma.EAIndex)
+                if (sigma.IsElementValid() && eleIndex == sigma.EAIndex)
                 {
                     sigmaIndex = k;
                     deltaType = sigma.Wiring;
@@ -699,7 +696,7 @@ namespace MelviRix.Power.Math
                         case 1:
                         case 2:
 
-                            Element eTemp = system.GetElement(eleIndex1 + 1);
+                            Element eTemp = system.GetElement(eleIndex + 1);
 
                             voltageChNoList.Add(eTemp.U_ChIndex);
                             currentChNoList.Add(eTemp.I_ChIndex);
@@ -709,12 +706,12 @@ namespace MelviRix.Power.Math
                         case 3:
                         case 4:
 
-                            Element eTempB = system.GetElement(eleIndex1 + 1);
+                            Element eTempB = system.GetElement(eleIndex + 1);
 
                             voltageChNoList.Add(eTempB.U_ChIndex);
                             currentChNoList.Add(eTempB.I_ChIndex);
 
-                            Element eTempC = system.GetElement(eleIndex1 + 2);
+                            Element eTempC = system.GetElement(eleIndex + 2);
 
                             voltageChNoList.Add(eTempC.U_ChIndex);
                             currentChNoList.Add(eTempC.I_ChIndex);
@@ -2065,7 +2062,7 @@ namespace MelviRix.Power.Math
 
             int inter5HzCnt = CommonParams.Inter5HzCnt;
 
-            double[] pAvTest = new double[20000];
+            double[] spectrum = new double[20000];
 
             double[] pHarmR = new double[hMaxOrder];
             double[] pHarmI = new double[hMaxOrder];
@@ -2098,7 +2095,6 @@ namespace MelviRix.Power.Math
             double devRate = 20000.0 / realdata.Count;
             #endregion
 
-            List<double> tempAv = new List<double>();
             double[] rateAv = null;
 
             rateAv = LineInterp(realdata.ToArray(), 20000);
@@ -2114,7 +2110,7 @@ namespace MelviRix.Power.Math
                 harmMode = HARMONIC_CAL_MODE.INTERPOLAT_LINE; //利用线性插值将非周期采样点转化为周期采样点。
             }  
             
-            PQAnalyzerProxy.harmonic_cal(chNo + 1, 1.0 / filterData.Interval, hFreq * 1.4, rateAv, (uint)rateAv.Length, harmMode, (CYCLE_MODE)param.CycleMode, false, pAvTest, pHarmR, pHarmI, pWavPh, param.HarmonicDevLimit, (uint)System.Math.Round(1.0 / filterData.Interval * devRate), param.HarmonicCalcWidth);
+            PQAnalyzerProxy.harmonic_cal(chNo + 1, 1.0 / filterData.Interval, hFreq * 1.4, rateAv, (uint)rateAv.Length, harmMode, (CYCLE_MODE)param.CycleMode, false, spectrum, pHarmR, pHarmI, pWavPh, param.HarmonicDevLimit, (uint)System.Math.Round(1.0 / filterData.Interval * devRate), param.HarmonicCalcWidth);
 
             double[] harmonicData = new double[hMaxOrder];
             for (int i = 0; i < hMaxOrder; i++)
@@ -2125,8 +2121,8 @@ namespace MelviRix.Power.Math
 
             #region 间谐波分组
 
-            double[] tHGap = new double[hMaxOrder];
-            double[] tHGf = new double[hMaxOrder];
+            double[] iHarmGroup = new double[hMaxOrder];
+            double[] iHarmSubGroup = new double[hMaxOrder];
 
             #endregion
 
@@ -2157,16 +2153,16 @@ namespace MelviRix.Power.Math
                 for (int ho = 0; ho < hMaxOrder; ho++)
                 {
                     //************谐波分组处理*************//
-                    harmGroup[ho] = calcHarmGroup(pAvTest, x, ho + 1);
-                    harmSubGroup[ho] = calcHarmSubGroup(pAvTest, x, ho + 1);
-                    tHGap[ho] = calcIHarmGroup(pAvTest, x, ho + 1);
-                    tHGf[ho] = calcIHarmSubGroup(pAvTest, x, ho + 1);
+                    harmGroup[ho] = calcHarmGroup(spectrum, x, ho + 1);
+                    harmSubGroup[ho] = calcHarmSubGroup(spectrum, x, ho + 1);
+                    iHarmGroup[ho] = calcIHarmGroup(spectrum, x, ho + 1);
+                    iHarmSubGroup[ho] = calcIHarmSubGroup(spectrum, x, ho + 1);
 
                     if (data.InterHarmonics != null)
                     {
                         for (int j = 0; j < inter5HzCnt; j++)
                         {
-                            interHarmData[j] = pAvTest[j + 1];
+                            interHarmData[j] = spectrum[j + 1];
                         }
                     }
                 }
@@ -2210,8 +2206,8 @@ namespace MelviRix.Power.Math
                 pohc = pohc,
                 harmGroup = harmGroup,
                 harmSubGroup = harmSubGroup,
-                iHarmGroup = tHGap,
-                iHarmSubGroup = tHGf
+                iHarmGroup = iHarmGroup,
+                iHarmSubGroup = iHarmSubGroup
             };
         }
 
