@@ -23,8 +23,6 @@ namespace MelviRix.Power.Math
             Qfnd = double.NaN;
             Lambdafnd = double.NaN;
             Phifnd = double.NaN;
-            Sfnd = double.NaN;
-            Lambdafnd = double.NaN;
             PhiU2U1fnd = double.NaN;
             PhiU3U1fnd = double.NaN;
             PhiI1U1fnd = double.NaN;

@@ -49,7 +49,7 @@ namespace MelviRix.Power.Math.Tests
         }
 
         [Fact]
-        public void J12_RangeMovesUpAfterMoreThanTenAgreeingCalls()
+        public void RangeMovesUpAfterMoreThanTenAgreeingCalls()
         {
             // 230 V rms / 325 V peak on the 100 V range
             OsciDevice device = Device(RangeType.R100000, RangeType.R20000);

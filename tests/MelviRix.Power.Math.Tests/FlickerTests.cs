@@ -70,7 +70,7 @@ namespace MelviRix.Power.Math.Tests
         }
 
         [Fact]
-        public void J9_PstOfTheReferenceRectangularChanges()
+        public void PstOfTheReferenceRectangularChanges()
         {
             // 110 changes a minute of dU/U = 0.725 %: Pst 1 after the warm-up and one minute
             List<FlickAnalyzeData> list = Flicker(CommonParams.FlickerInitTime + 62, Rectangular(110, 0.00725));
@@ -207,7 +207,7 @@ namespace MelviRix.Power.Math.Tests
         }
 
         [Fact]
-        public void J10_FictitiousGridFlickerGrowsWithRfic()
+        public void FictitiousGridFlickerGrowsWithRfic()
         {
             // the current steps between 2.5 A and 7.5 A; the grid voltage is sqrt(2/3) * 400 V plus Rfic * i
             Assert.True(VirtualPst(0) < 0.05);
@@ -265,7 +265,7 @@ namespace MelviRix.Power.Math.Tests
         }
 
         [Fact]
-        public void J11_SwitchingTestGivesDmaxOfTheStep()
+        public void SwitchingTestGivesDmaxOfTheStep()
         {
             int calced;
             int step = CommonParams.FlickerInitTime + 5;

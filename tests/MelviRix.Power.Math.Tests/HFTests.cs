@@ -23,7 +23,7 @@ namespace MelviRix.Power.Math.Tests
         }
 
         [Fact]
-        public void J8_BandsOf200HzFrom2100Hz()
+        public void BandsOf200HzFrom2100Hz()
         {
             // U: 23 V 5th, 0.2 V at 2150 Hz, 1 V at 4100 Hz in the first window, 2 V in the second; I: 0.1 A at 6300 Hz
             double[] u = Wave.Sine(2 * Window, Wave.Rate, 230, 50, 0, 0, (5, 23.0), (43, 0.2), (82, 1.0));

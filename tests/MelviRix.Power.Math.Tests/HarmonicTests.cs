@@ -18,7 +18,7 @@ namespace MelviRix.Power.Math.Tests
         }
 
         [Fact]
-        public void J4_HarmonicsOfOneElement()
+        public void HarmonicsOfOneElement()
         {
             AnalyzeData data = Harmonics(1);
             HarmonicData h = data.Harmonics[0];

@@ -34,7 +34,7 @@ namespace MelviRix.Power.Math.Tests
         }
 
         [Fact]
-        public void J5_IecWindowsGroupsAndSmoothedValues()
+        public void IecWindowsGroupsAndSmoothedValues()
         {
             // from the 6th window (sample 102000) U5 goes from 11.5 V to 23 V and I3 from 0.5 A to 1 A
             int count = 23 * Window;

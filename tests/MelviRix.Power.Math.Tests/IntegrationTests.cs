@@ -34,7 +34,7 @@ namespace MelviRix.Power.Math.Tests
         }
 
         [Fact]
-        public void J2_EnergyAccumulatesAfterStart()
+        public void EnergyAccumulatesAfterStart()
         {
             Bench bench = Start(12);
             List<IntegrateStatus> events = new List<IntegrateStatus>();
@@ -175,7 +175,7 @@ namespace MelviRix.Power.Math.Tests
         }
 
         [Fact]
-        public void J6_ExponentialAndLinearAveraging()
+        public void ExponentialAndLinearAveraging()
         {
             List<AnalyzeData> expon = Averaged(1, 1, 240.0 / 230);
             Assert.Equal(230.0, expon[0].Powers[0].p.Urms, 1);

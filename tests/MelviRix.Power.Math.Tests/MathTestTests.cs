@@ -17,7 +17,7 @@ namespace MelviRix.Power.Math.Tests
         }
 
         [Fact]
-        public void J13_CyclePointsFrequencyAndPower()
+        public void CyclePointsFrequencyAndPower()
         {
             double[] u = Sine(230, 50, 0.9);
             double freq;

@@ -17,7 +17,7 @@ namespace MelviRix.Power.Math.Tests
         }
 
         [Fact]
-        public void J1_PowerOfOneElement()
+        public void PowerOfOneElement()
         {
             PowerItem p = Measure(0, -30);
 
@@ -102,7 +102,7 @@ namespace MelviRix.Power.Math.Tests
         }
 
         [Fact]
-        public void J3_WiringFourTotals()
+        public void WiringFourTotals()
         {
             Wave.Store(Wave.Rate, Wave.ThreePhase(Wave.Rate, 30));
             AnalyzeData data = new Bench(3, 4).Start().Analyze(0, Wave.Rate, 0);
@@ -148,7 +148,7 @@ namespace MelviRix.Power.Math.Tests
         }
 
         [Fact]
-        public void J7_TagsAndDataMatchInOrder()
+        public void TagsAndDataMatchInOrder()
         {
             Wave.Store(Wave.Rate, Wave.ThreePhase(Wave.Rate / 5, 30));
             Bench bench = new Bench(3, 4);
