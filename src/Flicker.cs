@@ -544,7 +544,7 @@ namespace MelviRix.Power.Math
         /// <param name="cycPoints">开始计算出数据需要的点数</param>
         /// <returns></returns>
         private bool CalcVirtualP0(int chNo, long startNo, int dataNum, out double p0p, out int cycPoints) {
-            bool isSucess = false;
+            bool isSuccess = false;
 
             p0p = double.NaN;
             cycPoints = 0;
@@ -614,12 +614,12 @@ namespace MelviRix.Power.Math
                     p0p = tp0p;
                     cycPoints = cycPoints0;
 
-                    isSucess = true;
+                    isSuccess = true;
                 }
                 #endregion
             }
 
-            return isSucess;
+            return isSuccess;
         }
 
         /// <summary>
